@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using PocketCoder.Entities;
+
+namespace PocketCoder.Gui
+{
+    class PCListViewItem : ListViewItem
+    {
+
+        private MainForm parent;
+
+        private ModuleStatus status;
+        /// <summary>
+        /// Der Status des Moduls
+        /// </summary>
+        public ModuleStatus STATUS
+        {
+            get { return this.status; }
+        }
+
+        private ModuleMode modus;
+        /// <summary>
+        /// Der Modus des Moduls
+        /// </summary>
+        public ModuleMode MODUS
+        {
+            get { return this.modus; }
+        }
+
+        /// <summary>
+        /// Konstruktor
+        /// </summary>
+        public PCListViewItem(MainForm parent, String name, ModuleStatus status, ModuleMode modus)
+        {
+            this.parent = parent;
+            this.Text = name;
+            this.status = status;
+            this.modus = modus;
+        }
+
+
+        /// <summary>
+        /// Erstellt Contextmenueitems fuer ein Modul
+        /// </summary>
+        /// <returns>Die erstellten Items</returns>
+        public List<MenuItem> getContextMenuItems()
+        {
+            List<MenuItem> result = new List<MenuItem>();
+            if (this.status == ModuleStatus.STOPPED)
+            {
+                MenuItem tempMI1 = new MenuItem();
+                tempMI1.Text = Resources.getStr("Activate Module");
+                tempMI1.Click += new EventHandler(this.parent.onActivate);
+                result.Add(tempMI1);            
+            }
+            if (this.status == ModuleStatus.RUNNING)
+            {
+                MenuItem tempMI1 = new MenuItem();
+                tempMI1.Text = Resources.getStr("Stop Module");
+                tempMI1.Click += new EventHandler(this.parent.onListExitModule);
+                result.Add(tempMI1);
+
+
+                MenuItem tempMI2 = new MenuItem();
+                tempMI2.Text = Resources.getStr("Show Tab");
+                tempMI2.Click += new EventHandler(this.parent.onShowTab);
+                result.Add(tempMI2);
+
+                if (this.modus == ModuleMode.MAIN)
+                {
+                    MenuItem tempMI4 = new MenuItem();
+                    tempMI4.Text = Resources.getStr("Restart");
+                    tempMI4.Click += new EventHandler(this.parent.onRestart);
+                    result.Add(tempMI4);
+                }
+            }
+
+            MenuItem tempMI3 = new MenuItem();
+            tempMI3.Text = Resources.getStr("Edit Module");
+            tempMI3.Click += new EventHandler(this.parent.onEditModule);
+            result.Add(tempMI3);
+
+
+            MenuItem tempMI5 = new MenuItem();
+            tempMI5.Text = Resources.getStr("Remove Module");
+            tempMI5.Click += new EventHandler(this.parent.onRemove);
+            result.Add(tempMI5);
+
+            MenuItem tempMI6 = new MenuItem();
+            tempMI6.Text = Resources.getStr("Info");
+            tempMI6.Click += new EventHandler(this.parent.onInfo);
+            result.Add(tempMI6);
+
+            return result;
+        }
+        /// <summary>
+        /// Gibt alle Informationen eines Modules in Listenform aus
+        /// </summary>
+        public String Info()
+        {
+            String info = (Resources.getStr("Mmodule")) + ": " + Text + "\r\n" + (Resources.getStr("Status")) + ": " + status + "\r\n" + (Resources.getStr("Mode")) + ": ";
+            if (this.modus == ModuleMode.MAIN)
+                info += (Resources.getStr("Start-module"));
+            if (this.modus == ModuleMode.MANUAL)
+                info += (Resources.getStr("Basic-module"));
+            if (this.modus == ModuleMode.NOMAIN)
+                info += (Resources.getStr("Receive-module"));
+            
+            return info;
+        }
+        /// <summary>
+        /// Aktualisiert das ImageIndex der List Items
+        /// </summary>
+        public void selectImageIndex()
+        {
+
+            switch (this.modus)
+            {
+                case ModuleMode.MAIN:
+                    if (this.status == ModuleStatus.RUNNING)
+                        this.ImageIndex = 0;
+                    else if (this.status == ModuleStatus.ERROR)
+                        this.ImageIndex = 1;
+                    else if (this.status == ModuleStatus.STOPPED)
+                        this.ImageIndex = 2;
+                    break;
+                case ModuleMode.NOMAIN:
+                    if (this.status == ModuleStatus.RUNNING)
+                        this.ImageIndex = 3;
+                    else if (this.status == ModuleStatus.ERROR)
+                        this.ImageIndex = 4;
+                    else if (this.status == ModuleStatus.STOPPED)
+                        this.ImageIndex = 5;
+                    break;
+                case ModuleMode.MANUAL:
+                    if (this.status == ModuleStatus.RUNNING)
+                        this.ImageIndex = 6;
+                    else if (this.status == ModuleStatus.ERROR)
+                        this.ImageIndex = 7;
+                    else if (this.status == ModuleStatus.STOPPED)
+                        this.ImageIndex = 8;
+                    break;
+                default:
+                    break;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using PocketCoder.Entities;
+using PocketCoder.LogFile;
+
+
+namespace PocketCoder
+{
+    class OfflineNetIft: NetKernInterface
+    {
+        public void netInit(Int32 port, String Multicastgroup, KernNetInterface myKern)
+        {
+        }
+
+        public void netKill()
+        {
+        }
+        public void send(NetData data)
+        {
+        }
+        public void getRemoteModuleList()
+        {
+            //just do nothing, no-one is there to answer ;-)
+        }
+    }
+}

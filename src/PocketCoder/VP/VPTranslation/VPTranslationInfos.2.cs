@@ -1,0 +1,4 @@
+namespace PocketCoder.VP.VPTranslation
+{
+	public delegate void VPTraceMethode();
+}
