@@ -33,7 +33,7 @@ namespace Entities
     			// is checked too.
     			for ( int i = 0; i < this.myModules.Count; ++i )
     			{
-    				if ( ( (Module)this.myModules[ i ] ).Status != ModuleStatus.aktiv )
+    				if ( ( (Module)this.myModules[ i ] ).Status != ModuleStatus.ACTIVE )
     				{
     					this.myModules.RemoveAt( i );
     					i--;

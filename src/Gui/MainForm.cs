@@ -223,7 +223,7 @@ namespace Gui
             {
                 // External modules use icons 9 to 11 by mode; an unknown mode keeps the default
                 // icon index.
-                if (item.MODUS == ModuleMode.AUTO)
+                if (item.MODUS == ModuleMode.MAIN)
                     item.ImageIndex = 9;
                 else if (item.MODUS == ModuleMode.NOMAIN)
                     item.ImageIndex = 10;
@@ -408,8 +408,8 @@ namespace Gui
                     try
                     {
                         this.kgi.startModule(item.Text);
-                        // Only AUTO modules open their IO tab right away.
-                        if (item.MODUS == ModuleMode.AUTO)
+                        // Only MAIN modules open their IO tab right away.
+                        if (item.MODUS == ModuleMode.MAIN)
                         {
                             this.iowindow.showModuleTab(item.Text);
                             this.iowindow.Show();
@@ -588,7 +588,7 @@ namespace Gui
                     try
                     {
                         // An active module is stopped before it is unloaded.
-                        if (item.STATUS == ModuleStatus.ACTIV)
+                        if (item.STATUS == ModuleStatus.ACTIVE)
                             this.kgi.stopModule(item.Text);
                         this.kgi.unloadModule(item.Text);
                 

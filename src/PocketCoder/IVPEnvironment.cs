@@ -7,7 +7,7 @@ namespace PocketCoder {
 		/// <summary>
 		/// Returns the current module's code in its storage form.
 		/// </summary>
-		PocketCoder.VP.Storage GetCode();
+		VP.Storage GetCode();
 		Storable GetStorable();
 		void LoadStorable(Storable module);
 		string GetCurrentModuleName();

@@ -6,11 +6,11 @@ using System.Threading;
 
 namespace PocketCoder
 {
-    using PocketCoder.ExeCom;
-    using PocketCoder.Entities;
-    using PocketCoder.LogFile;
-    using PocketCoder.VP;
-    using PocketCoder.VP.VPXML;
+    using ExeCom;
+    using Entities;
+    using LogFile;
+    using VP;
+    using VP.VPXML;
 
     /// <summary>
     /// This class represents the communication unit between the C# and the python application.
@@ -421,7 +421,7 @@ namespace PocketCoder
 
             if (loadedModule != null)
             {
-                if (loadedModule.Status == ModuleStatus.RUNNING)
+                if (loadedModule.Status == ModuleStatus.ACTIVE)
                 {
                     throw new KernException("Could not unload Module. Stop it first.");
                 }
@@ -438,7 +438,7 @@ namespace PocketCoder
                 foreach (Module mod in myList)
                 {
                     // Only modules currently RUNNING are sent a stop command.
-                    if (mod.Status == ModuleStatus.RUNNING)
+                    if (mod.Status == ModuleStatus.ACTIVE)
                     {
                         // Sonst soll er den stoppen
                         outgoing.stopModule(mod.Name);

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 
-using PocketCoder.Entities;
+using Entities;
 using PocketCoder.LogFile;
 
 #endregion

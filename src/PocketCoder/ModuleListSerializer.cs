@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.IO;
 
-using PocketCoder.Entities;
+using Entities;
 using PocketCoder.LogFile;
 
 namespace PocketCoder

@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Collections;
 using PocketCoder.LogFile;
-using PocketCoder.Entities;
+using Entities;
 
 
 namespace PocketCoder

@@ -1,5 +1,5 @@
 using System;
-using PocketCoder.Entities;
+using Entities;
 using PocketCoder.LogFile;
 
 

@@ -3,10 +3,9 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.IO;
 
-using PocketCoder.Net;
 using PocketCoder.LogFile;
 using PocketCoder.VP;
-using PocketCoder.Gui;
+using Gui;
 
 
 namespace PocketCoder

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Reflection;
 
 using PocketCoder;
+using PocketCoder.LogFile;
 using System.Drawing;
 using System.Windows.Forms;
 

@@ -5,7 +5,6 @@ using System.Net.Sockets;
 using System.Threading;
 
 using PocketCoder.LogFile;
-using PocketCoder.Gui;
 using PocketCoder.ExeCom;
 
 namespace PocketCoder.ExeCom

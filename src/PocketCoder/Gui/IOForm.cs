@@ -2,9 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
-using PocketCoder.Entities;
+using Entities;
+using PocketCoder;
 
-namespace PocketCoder.Gui
+namespace Gui
 {
     class IOForm : Form
     {
@@ -111,12 +112,12 @@ namespace PocketCoder.Gui
         {
             foreach (PCListViewItem modul in this.parent.MODULELISTINT)
             {
-                if ((modul.STATUS == ModuleStatus.RUNNING) && (!activeModules.Contains(modul.Text)))//wenn modul RUNNING und nicht in den aktiven Modulen
+                if ((modul.STATUS == ModuleStatus.ACTIVE) && (!activeModules.Contains(modul.Text)))//wenn modul RUNNING und nicht in den aktiven Modulen
                 {
                     createTab(modul.Text, modul.MODUS);
 
                 }
-                else if ((modul.STATUS != ModuleStatus.RUNNING) && (activeModules.Contains(modul.Text)))//wenn nicht, dann ausblenden
+                else if ((modul.STATUS != ModuleStatus.ACTIVE) && (activeModules.Contains(modul.Text)))//wenn nicht, dann ausblenden
                 {
                     activeModules.Remove(modul.Text);
                 }

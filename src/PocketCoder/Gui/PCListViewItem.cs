@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using PocketCoder.Entities;
+using Entities;
+using PocketCoder;
 
-namespace PocketCoder.Gui
+namespace Gui
 {
     class PCListViewItem : ListViewItem
     {
@@ -54,7 +55,7 @@ namespace PocketCoder.Gui
                 tempMI1.Click += new EventHandler(this.parent.onActivate);
                 result.Add(tempMI1);            
             }
-            if (this.status == ModuleStatus.RUNNING)
+            if (this.status == ModuleStatus.ACTIVE)
             {
                 MenuItem tempMI1 = new MenuItem();
                 tempMI1.Text = Resources.getStr("Stop Module");
@@ -118,7 +119,7 @@ namespace PocketCoder.Gui
             switch (this.modus)
             {
                 case ModuleMode.MAIN:
-                    if (this.status == ModuleStatus.RUNNING)
+                    if (this.status == ModuleStatus.ACTIVE)
                         this.ImageIndex = 0;
                     else if (this.status == ModuleStatus.ERROR)
                         this.ImageIndex = 1;
@@ -126,7 +127,7 @@ namespace PocketCoder.Gui
                         this.ImageIndex = 2;
                     break;
                 case ModuleMode.NOMAIN:
-                    if (this.status == ModuleStatus.RUNNING)
+                    if (this.status == ModuleStatus.ACTIVE)
                         this.ImageIndex = 3;
                     else if (this.status == ModuleStatus.ERROR)
                         this.ImageIndex = 4;
@@ -134,7 +135,7 @@ namespace PocketCoder.Gui
                         this.ImageIndex = 5;
                     break;
                 case ModuleMode.MANUAL:
-                    if (this.status == ModuleStatus.RUNNING)
+                    if (this.status == ModuleStatus.ACTIVE)
                         this.ImageIndex = 6;
                     else if (this.status == ModuleStatus.ERROR)
                         this.ImageIndex = 7;

@@ -11,8 +11,7 @@ using PocketCoder.VP.VPExceptions;
 using PocketCoder.VP.VPTranslation;
 using PocketCoder.Properties;
 using System.Text.RegularExpressions;
-using PocketCoder.VP.Entities;
-using PocketCoder.VP.VPTranslation.mono.csharp;
+using Entities;
 using System.IO;
 
 namespace PocketCoder.VP
@@ -432,7 +431,7 @@ namespace PocketCoder.VP
         {
             // Translation errors are written to the debug panel on every call. On failure the
             // debug tab (index 3) is brought to the front.
-            bool retValue = Translator.Translate(null);
+            bool retValue = Translator.Translate((Stream)null);
             Translator.Tracer.CheckErrors(infopanel);
             if (!retValue) TabControl.SelectedIndex = 3;
             return retValue;

@@ -261,7 +261,7 @@ namespace PocketCoder.VP
         }
 
         
-        private void CreateFunctionLogic(String name, String rep, String code, bool infix, VPLogic[] argLogic, VPEvalType returnType)
+        internal void CreateFunctionLogic(String name, String rep, String code, bool infix, VPLogic[] argLogic, VPEvalType returnType)
         {
             CreateFunctionLogic(name, rep, code, infix, argLogic, returnType, null);
         }

@@ -4,8 +4,6 @@ using System.Text;
 
 using PocketCoder.VP.VPLogics;
 using PocketCoder.VP.VPGraphics;
-using PocketCoder.VP.VPRendering;
-using PocketCoder.VP.VPStatistics;
 using PocketCoder.VP.VPXML;
 
 namespace PocketCoder.VP.VPControls

@@ -5,8 +5,8 @@ namespace PocketCoder.VP.VPControls
 	using System.Drawing;
 	using System.Runtime.CompilerServices;
 	using System.Windows.Forms;
-	using PocketCoder.VP.VPLogics;
-	using PocketCoder.VP.VPGraphics;
+	using VPLogics;
+	using VPGraphics;
 
 	#region delegates
 	public delegate void VPInputListener(VPCreateControl control, VPButtonTag tag);

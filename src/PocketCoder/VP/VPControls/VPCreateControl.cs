@@ -99,7 +99,7 @@ namespace PocketCoder.VP.VPControls {
 			if(sender is Button) {
 				Button clickButton=(Button)sender;
 				// Any button not labelled "x" reports completion.
-				inputListener(this,clickButton.Text.Equals("x") ? VPButtonTag.CANCEL : VPButtonTag.COMPLETE);
+				inputListener(this,clickButton.Text.Equals("x") ? VPButtonTag.EXIT : VPButtonTag.OK);
 			}
 		}
 		

@@ -157,7 +157,7 @@ namespace PocketCoder.VP.VPControls {
 					switch(scope) {
 					// Check over all scopes translates everything; one scope translates just that
 					// page.
-					case VPScope.ALL: translator.Translate(null); break;
+					case VPScope.ALL: translator.Translate((System.IO.Stream)null); break;
 					default: translator.TranslatePage(scope); break;
 					}
 					// Errors are checked only for Check; Translate writes its output to the

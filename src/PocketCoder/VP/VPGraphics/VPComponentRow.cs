@@ -5,7 +5,7 @@ namespace PocketCoder.VP.VPGraphics
 {
     using System.Drawing;
     using System.Windows.Forms;
-    using PocketCoder.VP.VPLogics;
+    using VPLogics;
 
     /// <summary>
     /// A component row contains all the components that are part of the given

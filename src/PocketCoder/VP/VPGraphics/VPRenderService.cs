@@ -87,17 +87,17 @@ namespace PocketCoder.VP.VPGraphics
         /// </summary>
         private VPRenderService()
         {
-            // WBC and FACT share one renderer instance, as do ATOM and INSTANTIATION, so changing
+            // Block and Wrapper share one renderer instance, as do Variable and Macro, so changing
             // its colours affects both types.
-            VPRenderer temp = new VPRenderer(LightBlue, NormalBorder);    //WBC
-            renderer[(int)VPType.WBC] = temp;
-            renderer[(int)VPType.FACT] = temp;
-            renderer[(int)VPType.IO] = new VPRenderer(LighPCreen, NormalBorder);
-            renderer[(int)VPType.PLACEHOLDER] = new VPRenderer(Orange, NormalBorder);
+            VPRenderer temp = new VPRenderer(LightBlue, NormalBorder);    //Block
+            renderer[(int)VPType.Block] = temp;
+            renderer[(int)VPType.Wrapper] = temp;
+            renderer[(int)VPType.Function] = new VPRenderer(LighPCreen, NormalBorder);
+            renderer[(int)VPType.Replaceable] = new VPRenderer(Orange, NormalBorder);
             temp = new VPRenderer(DarkBlue, NormalBorder);
-            renderer[(int)VPType.ATOM] = temp;
-            renderer[(int)VPType.INSTANTIATION] = temp;
-            renderer[(int)VPType.CODE] = new VPRenderer(DarkGreen, NormalBorder);
+            renderer[(int)VPType.Variable] = temp;
+            renderer[(int)VPType.Macro] = temp;
+            renderer[(int)VPType.SpecialForm] = new VPRenderer(DarkGreen, NormalBorder);
         }
 
         /// <summary>

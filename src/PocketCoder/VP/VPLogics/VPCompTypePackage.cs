@@ -1,7 +1,7 @@
 namespace PocketCoder.VP.VPLogics
 {
-    using PocketCoder.VP.VPGraphics;
-    using PocketCoder.VP.VPControls;
+    using VPGraphics;
+    using VPControls;
 
     /// <summary>
     /// A composite package groups a constructor, a selector, a converter and an optional expander

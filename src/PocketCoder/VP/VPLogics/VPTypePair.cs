@@ -1,4 +1,3 @@
-using PocketCoder.VP.VPTypeLibraryService;
 
 namespace PocketCoder.VP.VPLogics
 {

@@ -1,4 +1,3 @@
-using PocketCoder.VP.VPRuntime;
 using System.IO;
 using System;
 namespace PocketCoder.VP.VPTranslation

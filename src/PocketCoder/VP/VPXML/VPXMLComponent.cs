@@ -189,7 +189,7 @@ namespace PocketCoder.VP.VPXML
             {
                 if (var is VPCompositeVar && comp.HasChildren())
                 {
-                    VPLogics.VPLogic type = ((VPCompositeVar)var).GetCompositeType(0);
+                    VPLogics.VPEvalType type = ((VPCompositeVar)var).GetCompositeType(0);
                     if (comp.Super.CompareType(type))
                     {
                         comp.Assign(var);
