@@ -352,7 +352,6 @@ namespace PocketCoder
                 try
                 {
                     receiveThread.Abort();
-                    s.Shutdown(SocketShutdown.Both);
                     s.Close();
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.DEBUG_MESSAGE, Resources.getStr("Network closed"));
                     netState = false;
