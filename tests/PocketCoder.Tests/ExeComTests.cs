@@ -15,5 +15,20 @@ namespace PocketCoder.Tests
             Assert.Equal(new[] { "receiver", "sender" }, decoded.Parameter);
             Assert.Equal("payload 1.x", decoded.Daten);
         }
+
+        [Theory]
+        [InlineData("8abc")]         // no separator
+        [InlineData("8x.abc")]       // no length
+        [InlineData("810.abc")]      // longer than the rest
+        public void MalformedMessagesFailToParse(string message)
+        {
+            Assert.Throws<KernException>(() => new PythonDecoder().decode(message));
+        }
+
+        [Fact]
+        public void EmptyMessageGivesNoPackage()
+        {
+            Assert.Null(new PythonDecoder().decode(""));
+        }
     }
 }
