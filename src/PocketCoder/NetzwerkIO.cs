@@ -129,10 +129,10 @@ namespace PocketCoder
         {
             while (true)//Empfangsschleife
             {
-                s.Receive(recvBuffer);
+                int received = s.Receive(recvBuffer);
                 if (recvBuffer.Length > 0)
                 {
-                    String tempStr = Encoding.UTF8.GetString(recvBuffer, 0, recvBuffer.Length);
+                    String tempStr = Encoding.UTF8.GetString(recvBuffer, 0, received);
 
                     string[] split = tempStr.Split(SPLITCHAR);//Aufteilung der empfangenen Packete
                     try

@@ -21,7 +21,7 @@ namespace PocketCoder {
         public static string TargetNamespace { get { return (string)"http://www.w3.org/2001/XMLSchema"; } }
         public static Object FromXml(string Xml, Type ObjType) {
             try {
-                XmlSerializer ser = new XmlSerializer(ObjType);
+                XmlSerializer ser = new XmlSerializer(ObjType, TargetNamespace);
                 StringReader stringReader = new StringReader(Xml);
                 XmlTextReader xmlReader = new XmlTextReader(stringReader);
                 // With no resolver, external DTDs and entities are not fetched during
