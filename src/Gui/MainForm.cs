@@ -540,7 +540,7 @@ namespace Gui
             {
                 // Only files in the fixed module folder are accepted; the module name passed is
                 // the file name without its extension, e.g. "demo.vp" gives "demo".
-                if (finfo.DirectoryName == "\\My Documents\\PocketCoder")
+                if (finfo.DirectoryName == Path.GetFullPath("\\My Documents\\PocketCoder"))
                 {
                     try
                     {

@@ -17,7 +17,7 @@ namespace Gui
         public ModNameForm(MainForm parent)
         {
             this.parent = parent;
-            this.Text = Resources.getStr("Create module");
+            this.Text = Resources.getStr("Create Module");
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.ClientSize = new Size(220, 90);
@@ -32,7 +32,7 @@ namespace Gui
             name.Size = new Size(210, 22);
 
             Button ok = new Button();
-            ok.Text = Resources.getStr("OK");
+            ok.Text = Resources.getStr("Ok");
             ok.Location = new Point(5, 58);
             ok.Click += new EventHandler(onOK);
 

@@ -163,8 +163,9 @@ namespace PocketCoder
 
                     if (out_file.CanWrite == true)
                     {
-                        ModuleListSerializer.Serialize(myList.getLocalModuleList(), out_file);
+                        ModuleListSerializer.Serialize(myList.getLocalModuleList(), out_file).Close();
                     }
+                    out_file.Close();
                 }
             }
             catch (Exception ex)

@@ -13,7 +13,7 @@ namespace PocketCoder
     /// Serializes and tries to deserialze a List of Module
     /// to save the installed modules to the given Stream
     /// </summary>
-    class ModuleListSerializer
+    public class ModuleListSerializer
     {
         /// <summary>
         /// struct to give the XmlSerializer basic Types to work with
