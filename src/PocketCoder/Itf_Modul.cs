@@ -294,6 +294,9 @@ namespace PocketCoder
                 {
                     VPXMLStorable xml = new VPXMLStorable();
                     xml.getStorage().read(new FileStream(this.myList[name].Path, FileMode.Open));
+                    // A loaded copy keeps the name in its file; it is edited and saved under the
+                    // name it is listed with.
+                    if (xml.XMLModule != null) xml.XMLModule.Name = name;
 
                     PocketCoder.getVP().LoadStorable(xml);
                 }

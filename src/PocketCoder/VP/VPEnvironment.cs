@@ -402,9 +402,8 @@ namespace PocketCoder.VP
                 throw new InvalidOperationException("Storable must be of type VPXML.VPXMLStorable");
             }
             VPModus retType = new VPModus();
-            // A storable without a module counts as MANUAL with valid code. Otherwise the validity
-            // comes from the loaded module, not from the storable, and is true when nothing is
-            // loaded.
+            // A storable without a module counts as MANUAL with valid code. Otherwise mode and
+            // validity come from the storable's module.
             if (((VPXMLStorable)storable).XMLModule == null)
             {
                 retType.Modus = ModuleMode.MANUAL;
@@ -413,8 +412,7 @@ namespace PocketCoder.VP
             else
             {
                 retType.Modus = ((VPXMLStorable)storable).XMLModule.GetMode();
-                if (Module == null) retType.ValidCode = true;
-                else retType.ValidCode = Module.ValidCode;
+                retType.ValidCode = ((VPXMLStorable)storable).XMLModule.ValidCode;
             }
             return retType;
         }

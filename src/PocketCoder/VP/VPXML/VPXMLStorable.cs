@@ -60,7 +60,8 @@ namespace PocketCoder.VP.VPXML
 		}
 
 		/// <summary>
-		/// Rebuilds the editor: the variables first, so that the rows find theirs, then each page.
+		/// Rebuilds the editor: the variables first, so that the rows find theirs, then each page,
+		/// the global one first, since a variable's first binding gives its type to the later ones.
 		/// </summary>
 		public void Create()
 		{
@@ -76,7 +77,7 @@ namespace PocketCoder.VP.VPXML
 				module.Variables.Create();
 			}
 
-			foreach (VPScope scope in new VPScope[] { VPScope.MAIN, VPScope.RECEIVE, VPScope.GLOBAL })
+			foreach (VPScope scope in new VPScope[] { VPScope.GLOBAL, VPScope.MAIN, VPScope.RECEIVE })
 			{
 				VPXMLCRow[] page = module.GetPage(scope);
 				if (page == null || page.Length == 0)
