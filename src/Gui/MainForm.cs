@@ -539,8 +539,9 @@ namespace Gui
             if (filename != "")
             {
                 // Only files in the fixed module folder are accepted; the module name passed is
-                // the file name without its extension, e.g. "demo.vp" gives "demo".
-                if (finfo.DirectoryName == "\\My Documents\\PocketCoder")
+                // the file name without its extension, e.g. "demo.vp" gives "demo". Under Mono the
+                // folder comes back with slashes.
+                if (finfo.DirectoryName.Replace('/', '\\') == "\\My Documents\\PocketCoder")
                 {
                     try
                     {
