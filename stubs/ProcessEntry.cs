@@ -1,7 +1,10 @@
 // Stand-in for OpenNETCF.ToolHelp.ProcessEntry, the Pocket PC's process list, which no
 // registry serves. It is backed by System.Diagnostics.Process; ExeFile is given as the
-// device gives it, the process name with ".exe".
+// device gives it, the name the process was started as with ".exe". Mono's ProcessName is the
+// path of the running image (/usr/bin/python3.11 for the Python core), so the name is the file
+// name of the process's argv[0].
 using System.Diagnostics;
+using System.IO;
 
 namespace OpenNETCF.ToolHelp
 {
@@ -25,7 +28,7 @@ namespace OpenNETCF.ToolHelp
 
         public string ExeFile
         {
-            get { return process.ProcessName + ".exe"; }
+            get { return Path.GetFileName(File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0')[0]) + ".exe"; }
         }
 
         public void Kill()

@@ -261,6 +261,9 @@ namespace Gui
         private void onFoc(Object obj, EventArgs ea)
         {
             int index = tabber.SelectedIndex;
+            // Mono focuses the tab control while it adds a first tab, before selecting it
+            if (index < 0)
+                return;
             IOTabPage curPage = (IOTabPage)(tabber.TabPages[index]);
             if (curPage.Text.EndsWith("*"))
             {
