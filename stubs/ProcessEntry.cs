@@ -28,7 +28,12 @@ namespace OpenNETCF.ToolHelp
 
         public string ExeFile
         {
-            get { return Path.GetFileName(File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0')[0]) + ".exe"; }
+            get
+            {
+                // a process that has ended since the list was taken has no command line left
+                try { return Path.GetFileName(File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0')[0]) + ".exe"; }
+                catch (IOException) { return ".exe"; }
+            }
         }
 
         public void Kill()
