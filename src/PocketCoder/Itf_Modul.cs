@@ -420,7 +420,7 @@ namespace PocketCoder
         public void unloadModule(String name)
         {
             // An unknown name gives null, and null is still passed on to removeLocalModule. A
-            // RUNNING module cannot be unloaded.
+            // ACTIVE module cannot be unloaded.
             Module loadedModule = myList[name];
 
             if (loadedModule != null)
@@ -441,7 +441,7 @@ namespace PocketCoder
             {
                 foreach (Module mod in myList)
                 {
-                    // Only modules currently RUNNING are sent a stop command.
+                    // Only modules currently ACTIVE are sent a stop command.
                     if (mod.Status == ModuleStatus.ACTIVE)
                     {
                         // Sonst soll er den stoppen

@@ -112,7 +112,7 @@ namespace Gui
         {
             foreach (PCListViewItem modul in this.parent.MODULELISTINT)
             {
-                if ((modul.STATUS == ModuleStatus.ACTIVE) && (!activeModules.Contains(modul.Text)))//wenn modul RUNNING und nicht in den aktiven Modulen
+                if ((modul.STATUS == ModuleStatus.ACTIVE) && (!activeModules.Contains(modul.Text)))//wenn modul ACTIVE und nicht in den aktiven Modulen
                 {
                     createTab(modul.Text, modul.MODUS);
 
