@@ -97,7 +97,7 @@ namespace PocketCoder.Tests
             Assert.True(Row(VPScope.MAIN, 0).Logic.IsBlock() && Row(VPScope.GLOBAL, 0).Logic.IsBlock());
             Assignment(VPScope.GLOBAL, 0, "g", VPPlaceholders.STRING, "hi");
             Assignment(VPScope.MAIN, 0, "x", VPPlaceholders.NUMBER, "5");
-            VPComponent test = Put(Put(Row(VPScope.MAIN, 1), Manager.GetLogic("if")).Children[0], Manager.GetLogic("gt"));
+            VPComponent test = Put(Put(Row(VPScope.MAIN, 1), Manager.GetLogic("if")).Children[0], Manager.GetLogic(">"));
             Assign(test.Children[0], "x[@MAIN]");
             ((VPDynComponent)test.Children[1]).InitText("3");
             Output(VPScope.MAIN, 2, VPPlaceholders.NUMBER, "x[@MAIN]");
