@@ -451,9 +451,8 @@ namespace PocketCoder.VP.VPControls
 
                 crow = headRow.Next;
                 // Collects the following rows that are deeper than the head or belong directly to
-                // it, so the frame holds the head plus its whole block. crow is assumed never null
-                // here.
-                while (root != null && (crow.Niveau > headRow.Niveau || crow.Super == headRow))
+                // it, so the frame holds the head plus its whole block, up to the end of the page.
+                while (crow != null && (crow.Niveau > headRow.Niveau || crow.Super == headRow))
                 {
                     CheckForVariable(crow, varList);
                     frmList.Add(VPXMLCRow.Convert(crow));
