@@ -257,6 +257,7 @@ namespace PocketCoder.VP.VPControls
                 super.Children[comp.ParameterIndex] = copier;
                 super.ComponentRow.AddChildrenCompletely(copier);
                 super.ComponentRow.IntegrateBuffer();
+                VPEnvironment.Instance.RenderService.RemoveHighlight();
 
                 /// comp has to be disposed manually, because this is the only way
                 /// to automatically dispose subtree, too.
