@@ -85,7 +85,7 @@ namespace PocketCoder.Tests
             Env.Replace(Env.Current = i.GetRightChild(), Env.Manager.GetPlaceholderLogic(VPPlaceholders.INTEGER));
             Type(i.GetRightChild(), true, "0");
 
-            VPComponent lt = Menu(Menu(Row(VPScope.MAIN, 1), "while").Children[0], "lt");
+            VPComponent lt = Menu(Menu(Row(VPScope.MAIN, 1), "while").Children[0], "<");
             Env.Factory.ReplaceByAssignment((VPDynComponent)lt.Children[0], Env.Manager.GetVariable("i", VPScope.MAIN));
             Env.Factory.ReplaceByAssignment((VPDynComponent)lt.Children[1], Env.Manager.GetVariable("count", VPScope.MAIN));
             VPComponent arg = Menu(Row(VPScope.MAIN, 2), "output").Children[0];
@@ -106,7 +106,7 @@ namespace PocketCoder.Tests
         {
             Assert.Equal(new[] { "if", "ifelse", "region", "while" },
                          Env.Manager.GetList(VPEvalType.Void_SF_Exp).Cast<VPLogic>().Select(l => l.Name).OrderBy(n => n));
-            string[] menus = { "add", "int", "and", "join", "send" };
+            string[] menus = { "+", "int", "and", "join", "send" };
             VPEvalType[] types = { VPEvalType.NumberExp, VPEvalType.IntegerExp, VPEvalType.BooleanExp, VPEvalType.StringExp, VPEvalType.VoidExp };
             for (int m = 0; m < menus.Length; m++) Assert.Contains(menus[m], Env.Manager.GetList(types[m]).Cast<VPLogic>().Select(l => l.Name));
             Env.Current = Menu(Row(VPScope.MAIN, 0), "ifelse").Children[0];
