@@ -8,6 +8,7 @@ using PocketCoder.VP.VPGraphics;
 using PocketCoder.VP.VPLogics;
 using PocketCoder.VP.VPXML;
 using Xunit;
+using static PocketCoder.Tests.Drive;
 
 namespace PocketCoder.Tests
 {
@@ -35,20 +36,6 @@ namespace PocketCoder.Tests
             Mod.store(name);
             ModuleList list = Mod.internModules();
             return list[list.IndexOf(name)];
-        }
-
-        static VPComponent Row(VPScope scope, int index)
-        {
-            VPComponentRow row = Env.GetStartRow(scope);
-            for (int i = 0; i < index; i++) row = row.Next;
-            return row.Head;
-        }
-
-        static VPComponent Put(VPComponent comp, VPLogic logic)
-        {
-            Env.Current = comp;
-            Env.Replace(comp, logic);
-            return comp;
         }
 
         static void Assign(VPComponent comp, string key)

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Entities;
 using Gui;
 using Xunit;
+using static PocketCoder.Tests.Drive;
 
 namespace PocketCoder.Tests
 {
@@ -62,18 +63,6 @@ namespace PocketCoder.Tests
             }
         }
 
-        /// <summary>Pumps the GUI's messages, since the receiving thread invokes onto it.</summary>
-        private static void WaitFor(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(5);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(done());
-        }
-
         private static void StartManualModule(string name)
         {
             PocketCoder.getKern_Gui().newModule(name, ModuleMode.MANUAL);
@@ -89,7 +78,7 @@ namespace PocketCoder.Tests
             list.xmlModules.Add(Serializer.ToXml(new NetModule { name = "peerModule", status = "ACTIVE", mode = "MANUAL" }, typeof(NetModule)));
             PeerSend(2, Serializer.ToXml(list, typeof(NetModuleList)), "remModListSender", "remModListReceiver");
 
-            WaitFor(() => MainForm.Instance.MODULELISTEXT.Any(i => i.Text == "peerModule" && i.ImageIndex == 11));
+            Until(() => MainForm.Instance.MODULELISTEXT.Any(i => i.Text == "peerModule" && i.ImageIndex == 11));
         }
 
         [Fact]
@@ -102,7 +91,7 @@ namespace PocketCoder.Tests
 
                 IOTabPage tab = MainForm.Instance.IOWINDOW.TABBER.TabPages.OfType<IOTabPage>().Single(p => p.MODNAME == "netReceiver");
                 TextBox output = tab.Controls.OfType<TextBox>().First(t => t.Multiline);
-                WaitFor(() => output.Text.Contains("hello from the peer"));
+                Until(() => output.Text.Contains("hello from the peer"));
             }
             finally { PocketCoder.getKern_Gui().stopModule("netReceiver"); }
         }
@@ -143,7 +132,7 @@ namespace PocketCoder.Tests
                 PeerSendRaw(new string('x', 2000));
                 PeerSend(0, "from the peer", "a", "b");
 
-                WaitFor(() => { lock (kern.Data) return kern.Data.Count > 0; });
+                Until(() => { lock (kern.Data) return kern.Data.Count > 0; });
                 Assert.Equal(new object[] { "from the peer" }, kern.Data.Select(d => d.data));
             }
             finally { NetzwerkIO.Instance.netInit(group.Port, group.Address.ToString(), Itf_Net.Instance); }

@@ -1,5 +1,10 @@
 using System;
+using System.Threading;
+using System.Windows.Forms;
 using Gui;
+using PocketCoder.VP;
+using PocketCoder.VP.VPGraphics;
+using PocketCoder.VP.VPLogics;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,5 +38,44 @@ namespace PocketCoder.Tests
     [CollectionDefinition("Program")]
     public class ProgramCollection : ICollectionFixture<ProgramFixture>
     {
+    }
+
+    /// <summary>
+    /// What the tests of the running program share.
+    /// </summary>
+    static class Drive
+    {
+        /// <summary>
+        /// Waits until done, pumping the GUI's messages, since the program's threads invoke onto it.
+        /// </summary>
+        internal static void Until(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (!done())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// The head of a page's row, selected as a tap selects it.
+        /// </summary>
+        internal static VPComponent Row(VPScope scope, int index)
+        {
+            VPComponentRow row = VPEnvironment.Instance.GetStartRow(scope);
+            for (int i = 0; i < index; i++) row = row.Next;
+            return VPEnvironment.Instance.Current = row.Head;
+        }
+
+        /// <summary>
+        /// Replaces a component's logic as the context menu's items do.
+        /// </summary>
+        internal static VPComponent Put(VPComponent comp, VPLogic logic)
+        {
+            VPEnvironment.Instance.Replace(VPEnvironment.Instance.Current = comp, logic);
+            return comp;
+        }
     }
 }

@@ -12,6 +12,7 @@ using Gui;
 using PocketCoder.ExeCom;
 using PocketCoder.LogFile;
 using Xunit;
+using static PocketCoder.Tests.Drive;
 
 namespace PocketCoder.Tests
 {
@@ -162,17 +163,6 @@ namespace PocketCoder.Tests
         static void Retry(Action action)
         {
             Until(() => { try { action(); return true; } catch (KernException) { return false; } });
-        }
-
-        static void Until(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(10);
-            while (!done())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using PocketCoder.VP.VPControls;
 using PocketCoder.VP.VPGraphics;
 using PocketCoder.VP.VPLogics;
 using Xunit;
+using static PocketCoder.Tests.Drive;
 
 namespace PocketCoder.Tests
 {
@@ -28,13 +29,6 @@ namespace PocketCoder.Tests
             Env.MainForm.Show();
         }
 
-        static VPComponent Row(VPScope scope, int index)
-        {
-            VPComponentRow row = Env.GetStartRow(scope);
-            for (int i = 0; i < index; i++) row = row.Next;
-            return Env.Current = row.Head;
-        }
-
         static string Rows(VPScope scope)
         {
             List<string> rows = new List<string>();
@@ -44,14 +38,12 @@ namespace PocketCoder.Tests
 
         static VPComponent Menu(VPComponent comp, string key)
         {
-            Env.Replace(Env.Current = comp, Env.Manager.GetLogic(key));
-            return comp;
+            return Put(comp, Env.Manager.GetLogic(key));
         }
 
         static VPComponent Primitive(VPComponent comp)
         {
-            Env.Replace(Env.Current = comp, VPFactory.PrimPackage.Constructor);
-            return comp;
+            return Put(comp, VPFactory.PrimPackage.Constructor);
         }
 
         static void Type(VPComponent comp, bool rename, string text)
