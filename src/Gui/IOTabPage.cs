@@ -234,11 +234,11 @@ namespace Gui
 			combobox.Bounds = new Rectangle(border+lab3.Width+10, s.Height-buttonOkSend.Height-lab3.Height-20, width-lab3.Width-10, 35);
 
 			input.Bounds = new Rectangle(border, s.Height-buttonOkSend.Height-lab3.Height-40-30, width, 40);
-			lab2.Location = new Point(border, s.Height-buttonOkSend.Height-lab3.Height-input.Height-lab1.Height-25);
+			lab2.Location = new Point(border, input.Top-35);
 			lab2.Size = new Size(width, 35);
-			// The output box takes whatever height remains below the 40 pixel top offset after the
-			// lower controls are subtracted; a small visible area can make this negative.
-			output.Bounds = new Rectangle(border, 40, width, s.Height-buttonOkSend.Height-combobox.Height-input.Height-lab2.Height-lab1.Height-25);
+			// The output box takes the height between its 40 pixel top offset and the prompt
+			// label; a small visible area can make this negative.
+			output.Bounds = new Rectangle(border, 40, width, lab2.Top-45);
 		}
 
 		/// <summary>
