@@ -29,6 +29,8 @@ namespace Gui
             this.moduleName = modulName;
             this.Text = "VP: " + modulName;
             createMainMenu();
+            // Full screen from its creation, as on the Pocket PC: the VP is laid out to this size.
+            this.Bounds = Screen.PrimaryScreen.WorkingArea;
         }
 
         private void createMainMenu()
