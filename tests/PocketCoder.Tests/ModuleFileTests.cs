@@ -85,7 +85,9 @@ namespace PocketCoder.Tests
             Assignment(VPScope.GLOBAL, 0, "g", VPPlaceholders.STRING, "hi");
             Assignment(VPScope.MAIN, 0, "x", VPPlaceholders.NUMBER, "5");
             VPComponent test = Put(Put(Row(VPScope.MAIN, 1), Manager.GetLogic("if")).Children[0], Manager.GetLogic(">"));
-            Assign(test.Children[0], "x[@MAIN]");
+            VPComponent minus = Put(test.Children[0], Manager.GetLogic("minus"));
+            Assign(minus.Children[0], "x[@MAIN]");
+            ((VPDynComponent)minus.Children[1]).InitText("1");
             ((VPDynComponent)test.Children[1]).InitText("3");
             Output(VPScope.MAIN, 2, VPPlaceholders.NUMBER, "x[@MAIN]");
             Output(VPScope.MAIN, 4, VPPlaceholders.STRING, "g[@GLOBAL]");
@@ -96,6 +98,7 @@ namespace PocketCoder.Tests
             AssertCompiles("roundtrip");
             string vp = File.ReadAllText(Folder + "roundtrip.vp"), py = File.ReadAllText(Folder + "py__roundtrip.py");
             Assert.Contains("output(self.g)", py);
+            Assert.Contains("if ((x - 1) > 3) :", py);
 
             Mod.startVP("roundtrip");
             Save("roundtrip");
