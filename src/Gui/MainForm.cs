@@ -130,10 +130,10 @@ namespace Gui
         /// <param name="prompt"></param>
         public void stdInReq(String modulName, String prompt)
         {
-            // Kernel callbacks may arrive on a worker thread, so calls are marshalled to the IO
-            // window's UI thread.
-            if (iowindow.InvokeRequired)
-                iowindow.Invoke(new IOForm.stdOutDelegate(iowindow.stdInRequest), 
+            // Kernel callbacks may arrive on a worker thread, so calls are marshalled to the UI
+            // thread through this form: the IO window has no handle until it is first shown.
+            if (this.InvokeRequired)
+                this.Invoke(new IOForm.stdOutDelegate(iowindow.stdInRequest), 
                     new object[] { modulName, prompt });
             else
                 iowindow.stdInRequest(modulName, prompt);
@@ -146,8 +146,8 @@ namespace Gui
         /// <param name="text"></param>
         public void stdOut(String modulName, String text)
         {
-            if (iowindow.InvokeRequired)
-                iowindow.Invoke(new IOForm.stdOutDelegate(iowindow.stdOut), 
+            if (this.InvokeRequired)
+                this.Invoke(new IOForm.stdOutDelegate(iowindow.stdOut), 
                     new object[] { modulName, text });
             else
                 iowindow.stdOut(modulName, text);
@@ -591,6 +591,12 @@ namespace Gui
                         if (item.STATUS == ModuleStatus.ACTIVE)
                             this.kgi.stopModule(item.Text);
                         this.kgi.unloadModule(item.Text);
+                        // The VP's module is discarded, as the question says.
+                        if (item.Text == this.vpwindow.MODULENAME)
+                        {
+                            PocketCoder.PocketCoder.getVP().Close(false);
+                            this.vpwindow.MODULENAME = "";
+                        }
                 
                     }
                     catch (KernException e)

@@ -155,9 +155,6 @@ namespace PocketCoder
             // Save the modulelist
             try
             {
-                // An empty local list is not written, so the stored list file keeps its previous
-                // contents.
-                if (myList.getLocalModuleList().Count != 0)
                 {
                     FileStream out_file = new FileStream((string)OptionStorage.Instance.getValue("ModuleList"), FileMode.Create);
 

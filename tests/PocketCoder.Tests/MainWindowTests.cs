@@ -6,13 +6,14 @@ using System.Windows.Forms;
 using Entities;
 using Gui;
 using Xunit;
+using static PocketCoder.Tests.Drive;
 
 namespace PocketCoder.Tests
 {
     /// <summary>
-    /// The main window's jobs, driven through the handlers its menus call. Paths that end in a
-    /// direct MessageBox.Show (taken names, the VP question, Info's box, Close's question) are left
-    /// out: no one is there to close the box.
+    /// The main window's jobs, driven through the handlers its menus call. Remove's question is
+    /// answered as its user answers it; paths that only end in a message box (taken names, Info's
+    /// box) are left out.
     /// </summary>
     [Collection("Program")]
     public class MainWindowTests
@@ -27,7 +28,7 @@ namespace PocketCoder.Tests
             return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
-        private static PCListViewItem Select(string name)
+        internal static PCListViewItem Select(string name)
         {
             PCListViewItem item = MainForm.Instance.MODULELISTINT.Single(i => i.Text == name);
             item.Selected = true;
@@ -59,6 +60,24 @@ namespace PocketCoder.Tests
             MainForm.Instance.onRemove(null, EventArgs.Empty);
 
             Assert.DoesNotContain(MainForm.Instance.MODULELISTINT, i => i.Text == "listed");
+        }
+
+        [Fact]
+        public void RemovingTheModuleOpenInTheVPAsksAndThenDiscardsItThere()
+        {
+            MainForm.Instance.createModule("open");
+            Call(MainForm.Instance, "changeVP", "open", false);
+
+            Select("open");
+            Answering(DialogResult.Cancel, () => MainForm.Instance.onRemove(null, EventArgs.Empty));
+            Assert.Contains(MainForm.Instance.MODULELISTINT, i => i.Text == "open");
+            Assert.Equal("open", PocketCoder.getVP().GetCurrentModuleName());
+
+            Select("open");
+            Answering(DialogResult.OK, () => MainForm.Instance.onRemove(null, EventArgs.Empty));
+            Assert.DoesNotContain(MainForm.Instance.MODULELISTINT, i => i.Text == "open");
+            Assert.Equal("", MainForm.Instance.VPWINDOW.MODULENAME);
+            Assert.Throws<InvalidOperationException>(() => PocketCoder.getVP().GetCurrentModuleName());
         }
 
         [Fact]

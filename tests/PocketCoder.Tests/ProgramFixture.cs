@@ -12,16 +12,21 @@ using Xunit;
 namespace PocketCoder.Tests
 {
     /// <summary>
-    /// Starts the program once for the tests of the "Program" collection, as the splash starts it:
-    /// options, language, then PocketCoder.start. Message boxes of the log are switched off, since no
-    /// one is there to close them. The test command runs on an empty /My Documents of its own.
+    /// Starts the program once for the tests of the "Program" and "Closing" collections, as the
+    /// splash starts it: options, language, then PocketCoder.start. Message boxes of the log are
+    /// switched off, since no one is there to close them. The test command runs on an empty
+    /// /My Documents of its own.
     /// </summary>
     public class ProgramFixture : IDisposable
     {
-        internal PCSplash Splash;
+        internal static PCSplash Splash;
+        /// <summary>Set when the Closing collection runs after the others and ends the program.</summary>
+        internal static bool ClosedLater;
 
         public ProgramFixture()
         {
+            if (Splash != null)
+                return;
             Splash = new PCSplash();
             PocketCoder.Instance.initOptions(Splash);
             OptionStorage.Instance.setValue("MBLevel", 0);
@@ -29,9 +34,24 @@ namespace PocketCoder.Tests
             PocketCoder.Instance.start(Splash);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
-            PocketCoder.Instance.stop();
+            if (!ClosedLater)
+                Stop();
+        }
+
+        protected static void Stop()
+        {
+            if (PocketCoder.getMod() != null)
+                PocketCoder.Instance.stop();
+        }
+    }
+
+    public class ClosingFixture : ProgramFixture
+    {
+        public override void Dispose()
+        {
+            Stop();
         }
     }
 
@@ -57,6 +77,26 @@ namespace PocketCoder.Tests
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
+        }
+
+        /// <summary>
+        /// Runs an action that opens a message box, and answers the box as its user would.
+        /// </summary>
+        internal static void Answering(DialogResult answer, Action action)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (form.Modal)
+                    {
+                        form.DialogResult = answer;
+                        break;
+                    }
+            };
+            timer.Start();
+            try { action(); }
+            finally { timer.Dispose(); }
         }
 
         /// <summary>
