@@ -50,6 +50,8 @@ namespace PocketCoder.Tests
             Until(() => Asks("asker", "Your name?"));
 
             MainForm.Instance.showModuleTab("asker");
+            Label prompt = Tab("asker").Controls.OfType<Label>().First(l => l.Text == "Your name?");
+            Until(() => Tab("asker").Controls.OfType<TextBox>().All(box => box.Bottom <= prompt.Top || box.Top >= prompt.Top + prompt.PreferredHeight));
             Input("asker").Text = "Bob";
             Tab("asker").Controls.OfType<Button>().First().PerformClick();
 
