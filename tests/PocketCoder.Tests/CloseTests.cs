@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Gui;
@@ -23,7 +24,7 @@ namespace PocketCoder.Tests
         {
             string list = (string)OptionStorage.Instance.getValue("ModuleList");
             MainForm.Instance.createModule("removed");
-            using (System.IO.FileStream file = new System.IO.FileStream(list, System.IO.FileMode.Create))
+            using (FileStream file = new FileStream(list, FileMode.Create))
             {
                 // the list an earlier Close left
                 ModuleListSerializer.Serialize(PocketCoder.getMod().internModules(), file).Close();
@@ -35,7 +36,7 @@ namespace PocketCoder.Tests
                 Answering(DialogResult.OK, () => MainForm.Instance.onRemove(null, EventArgs.Empty));
             }
             Assert.Empty(MainForm.Instance.MODULELISTINT);
-            MainForm.Instance.KGI.shutDown();
+            Answering(DialogResult.OK, () => MainWindowTests.Call(MainForm.Instance, "onRealclose", null, EventArgs.Empty));
 
             Assert.Equal(0, new ModuleListContextProvider().CountLocalModules());
             Assert.Empty(new ModListFiller(list).fillModuleList());

@@ -18,7 +18,7 @@ namespace PocketCoder.Tests
     [Collection("Program")]
     public class MainWindowTests
     {
-        private static object Call(object target, string method, params object[] args)
+        internal static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(target, args);
         }
