@@ -34,6 +34,7 @@ namespace PocketCoder
     {
         private const int BUFFERSIZE = 32768;
         private const char SPLITCHAR = '¥';
+        private const int PIECESIZE = BUFFERSIZE / 4; //Zeichen der Daten je Paketstück (UTF-8: bis zu 3 Bytes je Zeichen)
 
         //Singleton: Instanz des Netzwerks
         private static NetzwerkIO _instance;
@@ -129,8 +130,10 @@ namespace PocketCoder
         {
             while (true)//Empfangsschleife
             {
-                int received = s.Receive(recvBuffer);
-                if (recvBuffer.Length > 0)
+                int received;
+                try { received = s.Receive(recvBuffer); }
+                catch (SocketException) { continue; }
+                if (received > 0)
                 {
                     String tempStr = Encoding.UTF8.GetString(recvBuffer, 0, received);
 
@@ -144,7 +147,7 @@ namespace PocketCoder
                             if (randTmp != random)
                             {
 
-                                if (split[2].IndexOf("<?xml") == 0 && split[2].IndexOf("</xs:") != -1)
+                                if (split[2].IndexOf("<?xml") == 0 && split[2].IndexOf("</xs:NetData>") != -1)
                                 { //Prüft ob die übergebenen Daten Serialized sind
 
                                     //KernNetInterface Objekt deserialisieren
@@ -173,16 +176,16 @@ namespace PocketCoder
                                     String moduleKey = split[0] + SPLITCHAR + split[1];
                                     if (!moduleData.ContainsKey(moduleKey))
                                     {
-                                        moduleData.Add(moduleKey, split[2]);
+                                        moduleData.Add(moduleKey, "");
                                     }
                                     String storedData = (String)moduleData[moduleKey];
                                     String joinedData = storedData + split[2];
-                                    moduleData.Add(moduleKey, joinedData);
+                                    moduleData[moduleKey] = joinedData;
 
-                                    if (joinedData.IndexOf("<?xml") == 0 && joinedData.IndexOf("</xs:") != -1)
+                                    if (joinedData.IndexOf("<?xml") == 0 && joinedData.IndexOf("</xs:NetData>") != -1)
                                     {
                                         object joinedObj = new object();
-                                        joinedObj = Serializer.FromXml(split[2], typeof(NetData));
+                                        joinedObj = Serializer.FromXml(joinedData, typeof(NetData));
                                         NetData joinedNetData = (NetData)joinedObj;
 
                                         if (joinedNetData.type == 0) //Nachricht
@@ -208,8 +211,9 @@ namespace PocketCoder
                             throw new NetException(Resources.getStr("Receiving data failed. (Invalid data structure)"));
                         }
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
+                        LFW_Manager.Instance.log(LFW_Manager.LogLevel.DEBUG_MESSAGE, e.Message);
                         continue;
                     }
                 }
@@ -313,12 +317,13 @@ namespace PocketCoder
             try
             {
                 String stmp = Serializer.ToXml(n, typeof(NetData));
+                String rest = stmp;
                 do
                 {
-                    stmp = n.modNameSender + SPLITCHAR + n.modNameReceiver + SPLITCHAR + stmp + SPLITCHAR + random;
+                    stmp = n.modNameSender + SPLITCHAR + n.modNameReceiver + SPLITCHAR + rest + SPLITCHAR + random;
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("Outgoing data:") + stmp);
 
-                    if (stmp.Length <= BUFFERSIZE)//Falls string <= BUFFERSIZE
+                    if (Encoding.UTF8.GetByteCount(stmp) <= BUFFERSIZE)//Falls Paket <= BUFFERSIZE Bytes
                     {
                         sendBuffer = Encoding.UTF8.GetBytes(stmp);
                         s.SendTo(sendBuffer, remoteEnd);
@@ -327,13 +332,14 @@ namespace PocketCoder
                     }
                     else
                     {
-                        sendBuffer = Encoding.UTF8.GetBytes(stmp.Substring(0, BUFFERSIZE));
+                        //jedes Stück trägt Sender, Empfänger und Zufallszahl; PIECESIZE Zeichen passen in BUFFERSIZE Bytes
+                        sendBuffer = Encoding.UTF8.GetBytes(n.modNameSender + SPLITCHAR + n.modNameReceiver + SPLITCHAR + rest.Substring(0, PIECESIZE) + SPLITCHAR + random);
                         s.SendTo(sendBuffer, remoteEnd);
-                        stmp = stmp.Substring(BUFFERSIZE);// den Rest
+                        rest = rest.Substring(PIECESIZE);// den Rest
                         sendBuffer = new byte[BUFFERSIZE];
                     }
                 }
-                while (stmp.Length > 0);
+                while (rest.Length > 0);
             }
             catch (Exception e)
             {

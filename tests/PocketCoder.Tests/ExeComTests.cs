@@ -1,4 +1,5 @@
 using PocketCoder.ExeCom;
+using PocketCoder.LogFile;
 using Xunit;
 
 namespace PocketCoder.Tests
@@ -11,6 +12,8 @@ namespace PocketCoder.Tests
             string message = new PythonEncoder().encode(new DataPackage(PythonConfig.OPCODE.DATA, "payload 1.x", "receiver", "sender"));
 
             DataPackage decoded = new PythonDecoder().decode(message);
+
+            Assert.Equal(message, new DataPackage(PythonConfig.OPCODE.DATA, "payload 1.x", "receiver", "sender").ToString());
 
             Assert.Equal(new[] { "receiver", "sender" }, decoded.Parameter);
             Assert.Equal("payload 1.x", decoded.Daten);
@@ -26,9 +29,13 @@ namespace PocketCoder.Tests
         }
 
         [Fact]
-        public void EmptyMessageGivesNoPackage()
+        public void EmptyMessageOrAnUnknownOpcodeGivesNoPackage()
         {
-            Assert.Null(new PythonDecoder().decode(""));
+            LFW_Manager.createInstance(); // the unknown opcode is logged
+            PythonDecoder decoder = new PythonDecoder();
+            Assert.NotNull(decoder.decode("84.namex"));
+            Assert.Null(decoder.decode("Z4.namex"));
+            Assert.Null(decoder.decode(""));
         }
     }
 }

@@ -139,6 +139,36 @@ namespace PocketCoder.Tests
         }
 
         [Fact]
+        public void DataLargerThanAPacketGoesInPiecesThatAreJoinedAgain()
+        {
+            RecordingKern kern = new RecordingKern();
+            NetzwerkIO.Instance.netInit(group.Port, group.Address.ToString(), kern);
+            try
+            {
+                string big = new string('x', 40000) + "END";
+                NetzwerkIO.Instance.send(new NetData { type = 0, data = big, modNameSender = "a", modNameReceiver = "b" });
+
+                List<string> pieces = new List<string>();
+                while (!string.Concat(pieces).EndsWith("</xs:NetData>"))
+                {
+                    IPEndPoint from = null;
+                    string[] split = Encoding.UTF8.GetString(peer.Receive(ref from)).Split('¥');
+                    Assert.Equal(new[] { "a", "b" }, split.Take(2));
+                    Assert.Equal(4, split.Length);
+                    pieces.Add(split[2]);
+                }
+                Assert.True(pieces.Count > 1);
+                // the peer sends the pieces on as its own
+                foreach (string piece in pieces)
+                    PeerSendRaw("a¥b¥" + piece + "¥" + PeerRandom);
+
+                Until(() => { lock (kern.Data) return kern.Data.Count > 0; });
+                Assert.Equal(new object[] { big }, kern.Data.Select(d => d.data));
+            }
+            finally { NetzwerkIO.Instance.netInit(group.Port, group.Address.ToString(), Itf_Net.Instance); }
+        }
+
+        [Fact]
         public void NetDataCarryingAModuleListSurvivesTheRoundTrip()
         {
             NetModuleList list = new NetModuleList();

@@ -147,6 +147,28 @@ namespace PocketCoder.Tests
             Assert.Throws<KernException>(() => gui.stopModule("nothere"));
         }
 
+        [Fact]
+        public void MessageArrivingInPiecesIsTakenWholeAndAConnectionWithoutOneEnds()
+        {
+            Module("pieces", ModuleMode.MANUAL, null);
+            Start("pieces");
+            string text = new string('x', 3000) + "END";
+            byte[] message = Encoding.ASCII.GetBytes("8" + "6.pieces" + text);
+
+            new TcpClient("localhost", 49999).Close();
+            using (TcpClient client = new TcpClient("localhost", 49999))
+            {
+                client.GetStream().Write(message, 0, 1000);
+                Thread.Sleep(200);
+                client.GetStream().Write(message, 1000, message.Length - 1000);
+            }
+
+            Until(() => Output("pieces") == text + "\r\n");
+            TimeSpan cpu = Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(1000);
+            Assert.True(Process.GetCurrentProcess().TotalProcessorTime - cpu < TimeSpan.FromMilliseconds(500), "a handler spins");
+        }
+
         static void Module(string name, ModuleMode mode, string code)
         {
             if (code != null)

@@ -71,15 +71,15 @@ namespace PocketCoder.ExeCom
         }
 
         /// <summary>
-        /// Each parameter is written as its length followed by its text, with no "." between them;
-        /// parameter must be non-null.
+        /// The message as PythonEncoder writes it: the opcode's char, then each parameter as its
+        /// length, "." and its text; parameter must be non-null.
         /// </summary>
         public override String ToString()
         {
-            String _ret = this.myOpcode + "";
+            String _ret = (char)this.myOpcode + "";
             foreach (String s in this.parameter)
             {
-                _ret += s.Length + s;
+                _ret += s.Length + "." + s;
             }
             return _ret + daten;
         }

@@ -49,11 +49,11 @@ namespace PocketCoder.ExeCom
                         this.package = new DataPackage(InternConfig.Instance.UNPICKLE);
                         parse(data, 2);
                         break;
-                    // An unknown opcode is only logged; package is not reset, so the result of the
-                    // previous call is returned.
+                    // An unknown opcode is only logged, and no package is returned.
                     default:
                         LogFile.LFW_Manager.Instance.log(LogFile.LFW_Manager.LogLevel.DEBUG_MESSAGE,
                             String.Format(Resources.getStr("Received unknown OPCODE from Python: {0} - Discarding message."), data[0])); 
+                        this.package = null;
                         break;
                 }
             }

@@ -98,18 +98,21 @@ namespace PocketCoder.ExeCom
 	                catch (SocketException se)
 	                {
                         global::PocketCoder.LogFile.LFW_Manager.Instance.log(global::PocketCoder.LogFile.LFW_Manager.LogLevel.DEBUG_MESSAGE, "TCPClient: Python "+Resources.getStr("Server not available!")+se);
+                        tcpClient.Close();
                         monitor.ReleaseMutex();
 	                    throw new KernException("TCPClient: " + Resources.getStr("Server not available!"),se);
 	                }
 	                catch (System.IO.IOException ioe)
 	                {
 	                    global::PocketCoder.LogFile.LFW_Manager.Instance.log(global::PocketCoder.LogFile.LFW_Manager.LogLevel.DEBUG_MESSAGE, "TCPClient: "+Resources.getStr("Server not available!")+ioe);
+                        tcpClient.Close();
                         monitor.ReleaseMutex();
 	                    throw new KernException("TCPClient: "+Resources.getStr("Server not available!"),ioe);
 	                }
                     catch (Exception e)
                     {
                         global::PocketCoder.LogFile.LFW_Manager.Instance.log(global::PocketCoder.LogFile.LFW_Manager.LogLevel.DEBUG_MESSAGE, "TCPClient: "+e.ToString());
+                        tcpClient.Close();
                         monitor.ReleaseMutex();
                         throw new KernException("TCPClient: " + Resources.getStr("Unknown error: ")+ e);
                     }

@@ -4,7 +4,8 @@ using System.Net.Sockets;
 namespace PocketCoder.ExeCom
 {
     /// <summary>
-    /// Receives one message from a script client on its own thread and passes it to the callback.
+    /// Receives one message from a script client on its own thread and passes it to the callback
+    /// once the client has sent all of it and shut down its side.
     /// </summary>
     class TCPClientHandler
     {
@@ -60,25 +61,31 @@ namespace PocketCoder.ExeCom
             {
                 byte[] buffer;
 				NetworkStream ClientStream = ClientSocket.GetStream();
+                System.IO.MemoryStream message = new System.IO.MemoryStream();
                 while (ContinueProcess)
                 {
-                    // A new buffer is allocated for each read because the callback receives the
-                    // array itself and may keep it.
+                    // Each read is added to the message; the callback receives an array of its own.
                     buffer = new byte[ClientSocket.ReceiveBufferSize];
                     try
                     {
                         int i = ClientStream.Read(buffer, 0, ClientSocket.ReceiveBufferSize);
                         if (i > 0)
                         {
-                            sendToModItf(buffer, i);
-                            // One successful read ends the loop, so each connection delivers at
-                            // most one chunk of up to ReceiveBufferSize bytes.
+                            message.Write(buffer, 0, i);
+                        }
+                        else
+                        {
+                            // The client has shut down its side: the message is complete, or
+                            // there was none.
+                            if (message.Length > 0)
+                                sendToModItf(message.ToArray(), (int)message.Length);
                             ContinueProcess = false;
                         }
                     }
                     catch (System.IO.IOException e)
                     {
                         LogFile.LFW_Manager.Instance.log(LogFile.LFW_Manager.LogLevel.ERROR_MESSAGE, "TCPClientHandler: " + Resources.getStr("Connection of a client to the Python environment timed out!"));
+                        break;
                     }
                     catch (System.Net.Sockets.SocketException e)
                     {

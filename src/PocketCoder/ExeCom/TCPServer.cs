@@ -99,6 +99,7 @@ namespace PocketCoder.ExeCom
 					{
 						index = ClientSockets.Add( new TCPClientHandler (client, myBrain));
 						((TCPClientHandler) ClientSockets[index]).Start();
+						NbrOfClients++;
 					}
 					// Critical ending
 				}
@@ -165,9 +166,12 @@ namespace PocketCoder.ExeCom
 				// Waits at most 201 ms, just over one 200 ms sleep of Reclaim, for that thread to
 				// see the cleared flag.
 				ThreadReclaim.Join(201);
-				foreach (object o in ClientSockets)
+				lock(ClientSockets.SyncRoot)
 				{
-					((TCPClientHandler) o).Stop();
+					foreach (object o in ClientSockets)
+					{
+						((TCPClientHandler) o).Stop();
+					}
 				}
 
 				LFW_Manager.Instance.log(LFW_Manager.LogLevel.DEBUG_MESSAGE, "TCPServer : Closed.");
