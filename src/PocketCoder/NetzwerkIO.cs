@@ -117,6 +117,7 @@ namespace PocketCoder
             catch (Exception e)
             {
                 LFW_Manager.Instance.log(LFW_Manager.LogLevel.DEBUG_MESSAGE, Resources.getStr("Network not initialized"));
+                if (s != null) s.Close();
                 throw new NetException(Resources.getStr("Initializing network failed"), e);
             }
 
