@@ -181,18 +181,19 @@ namespace Gui
         }
 
         /// <summary>
-        /// Replaces the whole external list; the items are built off the UI thread and only the
-        /// redraw is marshalled.
+        /// Replaces the whole external list; the items are built off the UI thread into a list of
+        /// their own, which replaces the shown one only when whole, and only the redraw is marshalled.
         /// </summary>
         public void recRemoteModuleList(IEnumerator modList)
         {
-            this.moduleListExt = new List<PCListViewItem>();
+            List<PCListViewItem> list = new List<PCListViewItem>();
             while (modList.MoveNext())
             {
                 Module m = (Module)modList.Current;
                 PCListViewItem item = new PCListViewItem(this, m.Name, m.Status, m.Modus);
-                this.moduleListExt.Add(item);
+                list.Add(item);
             }
+            this.moduleListExt = list;
 
             if (this.InvokeRequired)
                 this.Invoke(new actualizeDelegate(this.actualize));

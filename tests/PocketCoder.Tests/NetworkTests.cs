@@ -81,6 +81,30 @@ namespace PocketCoder.Tests
             Until(() => MainForm.Instance.MODULELISTEXT.Any(i => i.Text == "peerModule" && i.ImageIndex == 11));
         }
 
+        /// <summary>A remote list that stops after its first module until go is set.</summary>
+        private static IEnumerator<Module> SlowRemoteList(EventWaitHandle inFill, EventWaitHandle go)
+        {
+            yield return new Module("slowFirst", ModuleMode.MAIN, ModuleStatus.ACTIVE);
+            inFill.Set();
+            go.WaitOne();
+            yield return new Module("slowSecond", ModuleMode.MAIN, ModuleStatus.ACTIVE);
+        }
+
+        [Fact]
+        public void RemoteListArrivingOnAWorkerThreadReplacesTheShownListOnlyWhenWhole()
+        {
+            List<string> shown = MainForm.Instance.MODULELISTEXT.Select(i => i.Text).ToList();
+            ManualResetEvent inFill = new ManualResetEvent(false), go = new ManualResetEvent(false);
+            Thread network = new Thread(() => MainForm.Instance.recRemoteModuleList(SlowRemoteList(inFill, go)));
+            network.Start();
+            inFill.WaitOne();
+
+            Assert.Equal(shown, MainForm.Instance.MODULELISTEXT.Select(i => i.Text));
+            go.Set();
+            Until(() => !network.IsAlive);
+            Assert.Equal(new[] { "slowFirst", "slowSecond" }, MainForm.Instance.MODULELISTEXT.Select(i => i.Text));
+        }
+
         [Fact]
         public void DataFromAnotherInstanceIsShownInTheIOTabOfItsManualReceiver()
         {
