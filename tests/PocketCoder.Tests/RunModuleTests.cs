@@ -113,6 +113,21 @@ namespace PocketCoder.Tests
         }
 
         [Fact]
+        public void TabsAreRebuiltAndStoppedWhileTheInputOfOneHasTheFocus()
+        {
+            Module("typed", ModuleMode.MANUAL, null);
+            Start("typed");
+            MainForm.Instance.showModuleTab("typed");
+            MainForm.Instance.IOWINDOW.Activate();
+            Input("typed").Focus();
+            Until(() => Input("typed").Focused);
+
+            MainForm.Instance.actualize();
+            gui.stopModule("typed");
+            Assert.Null(Tab("typed"));
+        }
+
+        [Fact]
         public void LogOfAModuleAndItsFailureReachTheLog()
         {
             Module("faulty", ModuleMode.MAIN, "\tdef main(self):\n\t\tlog('note')\n\t\toutput(1 / 0)\n\t\toutput('never')\n");

@@ -110,6 +110,9 @@ namespace Gui
 
         public void actualizeTabView()
         {
+            // Focus leaves the pages before any is removed: losing the page that holds it would
+            // hand it to the tab control while that still selects the removed page, which throws.
+            tabber.Focus();
             foreach (PCListViewItem modul in this.parent.MODULELISTINT)
             {
                 if ((modul.STATUS == ModuleStatus.ACTIVE) && (!activeModules.Contains(modul.Text)))//wenn modul ACTIVE und nicht in den aktiven Modulen
@@ -119,6 +122,7 @@ namespace Gui
                 }
                 else if ((modul.STATUS != ModuleStatus.ACTIVE) && (activeModules.Contains(modul.Text)))//wenn nicht, dann ausblenden
                 {
+                    (activeModules[modul.Text] as IOTabPage).Dispose();
                     activeModules.Remove(modul.Text);
                 }
                 else if ((modul.MODUS == ModuleMode.MANUAL) && (activeModules.Contains(modul.Text)))
@@ -223,6 +227,8 @@ namespace Gui
         private void onExitModul(Object obj, EventArgs ea)
         {
             int index = tabber.SelectedIndex;
+            if (index < 0)
+                return;
             String moduleName = ((IOTabPage)(tabber.TabPages[index])).MODNAME;
             try
             {
