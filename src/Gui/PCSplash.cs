@@ -180,12 +180,12 @@ namespace Gui
         {
             base.OnPaint(e);
 
-            // A new Graphics is created on every paint and never disposed.
-            g = this.CreateGraphics();
+            g = e.Graphics;
 
             g.DrawImage(splashPicture, 55, 10);
             Rectangle border = new Rectangle(2, 2, this.Width-5, this.Height-5);
-            g.DrawRectangle(new Pen(Color.Black, 2), border);
+            using (Pen pen = new Pen(Color.Black, 2))
+                g.DrawRectangle(pen, border);
 
         }
 

@@ -34,15 +34,16 @@ namespace PocketCoder
         {
             base.OnPaint(e);
 
-            // The borders are drawn with a new Graphics object instead of e.Graphics. Neither it
-            // nor the pens are disposed.
-            Graphics g = this.CreateGraphics();
+            Graphics g = e.Graphics;
 
             Rectangle r1 = new Rectangle(5, 5, this.Width - 10, this.Height - 10);
             Rectangle r2 = new Rectangle(2, 2, this.Width - 4, this.Height - 4);
 
-            g.DrawRectangle(new Pen(Color.Gray, 2), r1);
-            g.DrawRectangle(new Pen(Color.Black, 2), r2);
+            using (Pen gray = new Pen(Color.Gray, 2), black = new Pen(Color.Black, 2))
+            {
+                g.DrawRectangle(gray, r1);
+                g.DrawRectangle(black, r2);
+            }
         }
 
 
