@@ -76,8 +76,8 @@ namespace Gui
                 return;
             }
             
-            // From another thread the IO window is shown through Invoke, and this window is then
-            // hidden as well.
+            // From another thread the IO window is shown through Invoke; either way this window is
+            // then hidden.
             if (parent.IOWINDOW.InvokeRequired)
             {
                 parent.IOWINDOW.Invoke(new IOForm.showIODelegate(parent.IOWINDOW.showIO));
@@ -86,6 +86,7 @@ namespace Gui
             else
             {
                 parent.IOWINDOW.Show();
+                this.Hide();
             } 
         }
 
