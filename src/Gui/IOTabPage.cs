@@ -440,8 +440,9 @@ namespace Gui
 		private void onKeyPress(Object obj, KeyPressEventArgs kpea)
 		{
 			// Character code 13 is carriage return; both the input field and the combo box send on
-			// Enter.
-			if(kpea.KeyChar == 13) //enter
+			// Enter, but only while the button is enabled, so a non-manual module gets input only
+			// after its prompt.
+			if(kpea.KeyChar == 13 && buttonOkSend.Enabled) //enter
 			{
 				ret();
 			}
