@@ -85,6 +85,20 @@ namespace PocketCoder.Tests
             Env.Factory.ReplaceByAssignment((VPDynComponent)arg, Env.Manager.GetVariable("i", VPScope.MAIN));
         }
 
+        /// <summary>Global: arr, an Integer array of the given length, made by the array control.</summary>
+        static VPComponent GlobalArray(string length)
+        {
+            VPComponent row = Row(VPScope.GLOBAL, 0);
+            VPCreateArrayControl control = new VPCreateArrayControl(true, false, false, true);
+            control.Show();
+            control.Controls["nameInput"].Text = "arr";
+            ((CheckBox)control.Controls["checkBox"]).Checked = false;
+            control.Controls["lengthInput"].Text = length;
+            ((ComboBox)control.Controls["typeComboBox"]).SelectedItem = "Integer";
+            Ok(control).PerformClick();
+            return row;
+        }
+
         [Fact]
         public void ANewModuleHasMainReceiveAndGlobalWithOneBlockAndTheDebugTab()
         {
@@ -151,14 +165,7 @@ namespace PocketCoder.Tests
         [Fact]
         public void ConvertAndTheArrayControlBuildATypedArrayVariable()
         {
-            VPComponent row = Row(VPScope.GLOBAL, 0);
-            VPCreateArrayControl control = new VPCreateArrayControl(true, false, false, true);
-            control.Show();
-            control.Controls["nameInput"].Text = "arr";
-            ((CheckBox)control.Controls["checkBox"]).Checked = false;
-            control.Controls["lengthInput"].Text = "3";
-            ((ComboBox)control.Controls["typeComboBox"]).SelectedItem = "Integer";
-            Ok(control).PerformClick();
+            VPComponent row = GlobalArray("3");
 
             VPComponent array = row.GetRightChild();
             Type(array.Children[0].GetLeftChild(), true, "1");
@@ -214,6 +221,17 @@ namespace PocketCoder.Tests
             Env.Clipboard.Paste(Row(VPScope.RECEIVE, 0));
             Assert.Equal(3, Env.TabControl.SelectedIndex);
             Assert.Contains("Variable \"i\" does not exists within scope RECEIVE", Box("clipPanel", "clipBox"));
+        }
+
+        [Fact]
+        public void ADeletedUseOfAnArrayIsNoLongerRenamed()
+        {
+            GlobalArray("1");
+            VPComponent arg = Menu(Row(VPScope.MAIN, 0), "output").Children[0];
+            Env.Factory.ReplaceByAssignment((VPDynComponent)arg, Env.Manager.GetVariable("arr", VPScope.GLOBAL));
+            Env.Delete(Row(VPScope.MAIN, 0));
+            Type(Row(VPScope.GLOBAL, 0).GetLeftChild(), true, "list");
+            Assert.Equal("arr", arg.Text);
         }
 
         [Fact]

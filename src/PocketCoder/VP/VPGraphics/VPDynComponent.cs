@@ -144,7 +144,7 @@ namespace PocketCoder.VP.VPGraphics
             } else {
                 if (UsingGlobal(variable) && IsAdoptable() && !Super.GetRightChild().Logic.IsCompositeType()) AdoptLogic(variable);                
                 if (variable is VPCompositeVar && !Logic.IsCompositeType(VPFactory.ArrayPackage)) AddIndexer();
-                variable.AddRefactorHandler(RefactorDelegate = new RefactorHandler(RefactorVariable));
+                if (RefactorDelegate == null) variable.AddRefactorHandler(RefactorDelegate = new RefactorHandler(RefactorVariable));
             }
         }
         /// <summary>
