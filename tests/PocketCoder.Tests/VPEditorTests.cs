@@ -224,6 +224,26 @@ namespace PocketCoder.Tests
         }
 
         [Fact]
+        public void NestedRowsAreDisposedOnceAndCollapsingRepaintsToTheBottom()
+        {
+            int disposed = 0, bottom = 0;
+            foreach (VPScope scope in new[] { VPScope.MAIN, VPScope.RECEIVE })
+            {
+                Menu(Row(scope, 0), "while");
+                Menu(Row(scope, 1), "while");
+                Row(scope, 2).ComponentRow.Disposed += delegate { disposed++; };
+            }
+            XVPTreeView tree = Env.GetTreeView(VPScope.MAIN);
+            tree.Invalidated += (s, e) => bottom = System.Math.Max(bottom, e.InvalidRect.Bottom);
+
+            Row(VPScope.MAIN, 0).ComponentRow.HostNode.Expanded = false;
+            Assert.Equal(tree.Height, bottom);
+            Env.Delete(Row(VPScope.MAIN, 0));
+            Env.Close(false);
+            Assert.Equal(2, disposed);
+        }
+
+        [Fact]
         public void ADeletedUseOfAnArrayIsNoLongerRenamed()
         {
             GlobalArray("1");

@@ -234,8 +234,9 @@ namespace PocketCoder.VP
             VPComponentRow row = head[(int)scope];
             while (row != null)
             {
-                // Next is read before Dispose so the walk can go on after the row is gone.
-                buffer = row.Next;
+                // The next independent row is read before Dispose, which disposes the rows
+                // nested in or depending on this one, so the walk goes on after them.
+                buffer = row.GetNextIndependent();
                 row.Dispose();
                 row = buffer;
             }

@@ -239,7 +239,7 @@ namespace PocketCoder.VP
                 o.Invalidate(new Rectangle(lastExpandPoint.X, lastExpandPoint.Y, 1, bottom - lastExpandPoint.Y));
             }
 
-            o.Invalidate(new Rectangle(0, Location.Y, o.Width, o.Height - bottom));
+            o.Invalidate(new Rectangle(0, Location.Y, o.Width, o.Height - Location.Y));
         }
 
         #region Drawing

@@ -224,9 +224,10 @@ namespace PocketCoder.VP.VPGraphics
 
             VPComponentRow next = this.Next;
 
-            // Disposes the rows that follow while they are deeper than this row or depend on root.
-            // The link to the next row is read before each one is disposed.
-            while (next != null && (next.Niveau > this.Niveau || next.Super == root))
+            // Only the root disposes the rows that follow while they are deeper than it or depend
+            // on it, so each is disposed once. The link to the next row is read before each one is
+            // disposed.
+            while (this == root && next != null && (next.Niveau > this.Niveau || next.Super == root))
             {
                 VPComponentRow superRow = next.Next;
 
