@@ -240,6 +240,7 @@ namespace PocketCoder.VP
                 row.Dispose();
                 row = buffer;
             }
+            head[(int)scope] = null;
         }
 
         /// <summary>
