@@ -132,6 +132,19 @@ namespace PocketCoder.Tests
         }
 
         [Fact]
+        public void ARowSteppingBackTwoLevelsIsLoadedUnderItsOwnParent()
+        {
+            NewModule("nested");
+            Put(Row(VPScope.MAIN, 0), Manager.GetLogic("while"));
+            Put(Row(VPScope.MAIN, 1), Manager.GetLogic("while"));
+            Env.Delete(Row(VPScope.MAIN, 3));
+            Save("nested");
+
+            Mod.startVP("nested");
+            Assert.Null(Row(VPScope.MAIN, 3).ComponentRow.ParentNode);
+        }
+
+        [Fact]
         public void LoadedCopyTakesModeAndValidityFromItsFileAndSavesUnderItsName()
         {
             NewModule("broken");

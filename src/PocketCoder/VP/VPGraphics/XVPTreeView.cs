@@ -59,13 +59,12 @@ namespace PocketCoder.VP.VPGraphics
                 }
                 else // insert brother, where brother row.Niveau < aRow.Niveau
                 {
-                    // The nearest remembered ancestor supplies the parent for a row that steps
-                    // back out.
+                    // The ancestors deeper than the row are popped, so the remembered ancestor at
+                    // the row's own level supplies the parent for a row that steps back out.
+                    while (roadWay.Peek() != null && roadWay.Peek().Niveau > row.Niveau) roadWay.Pop();
                     pred = roadWay.Peek();
                     XVPTreeNode parent = pred != null ? pred.ParentNode : null;
 
-                    // Only one level is popped per row, so a jump back of several levels still
-                    // uses the ancestor one level up.
                     if (row.Niveau < aRow.Niveau) roadWay.Pop();
                     
                     InsertNewRowBefore(parent, row, nextRow, expand);
