@@ -6,6 +6,7 @@ using PocketCoder.VP;
 using PocketCoder.VP.VPControls;
 using PocketCoder.VP.VPGraphics;
 using PocketCoder.VP.VPLogics;
+using PocketCoder.VP.VPTranslation;
 using Xunit;
 using static PocketCoder.Tests.Drive;
 
@@ -241,6 +242,23 @@ namespace PocketCoder.Tests
             Env.Delete(Row(VPScope.MAIN, 0));
             Env.Close(false);
             Assert.Equal(2, disposed);
+        }
+
+        [Fact]
+        public void EncapsulatedBlocksAreClosedOnEachLevelAndAtThePageEnd()
+        {
+            Menu(Row(VPScope.MAIN, 0), "while");
+            Menu(Row(VPScope.MAIN, 1), "while");
+            Env.Delete(Row(VPScope.MAIN, 3));
+            Menu(Row(VPScope.RECEIVE, 0), "while");
+            Env.Delete(Row(VPScope.RECEIVE, 2));
+            Env.Translator.SetOptions(VPTranslator.TOption.ENCAPSULATE_BLOCKS, false);
+            string code;
+            try { code = Env.Translator.Translate(); }
+            finally { Env.Translator.SetOptions(Env.Translator.GetInfos().GetOptions(), true); }
+
+            Assert.Contains("\t\t\t\t\tpass\r\n\t\t\t\t}\r\n\t\t\t}\r\n\t\t\tpass\r\n\t\t}\r\n", code);
+            Assert.EndsWith("\t\t\t\tpass\r\n\t\t\t}\r\n\t\t}\r\n", code);
         }
 
         [Fact]

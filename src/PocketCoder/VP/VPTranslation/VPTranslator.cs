@@ -469,21 +469,24 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// Produce block opening and closing brackets automatically
         /// </summary>
-        private void EncapsulateBlock()
+        /// <param name="niveau">Level of the row that follows</param>
+        private void EncapsulateBlock(int niveau)
         {
             if (!CheckOption(TOption.ENCAPSULATE_BLOCKS))
                 return;
-            // One bracket is written per row change, however many levels the row moves. A closing
-            // bracket is indented to the new level, an opening one to the old level. For example,
-            // going from level 0 to 1 with TabStart 1 gives one tab, an open bracket and a
-            // newline.
-            if (lastniveau > current.Niveau)
+            // A closing bracket is written for each level the row steps back, indented to the
+            // level it steps back to; one opening bracket is written to the old level. For example,
+            // going from level 0 to 1 with TabStart 1 gives one tab, an open bracket and a newline.
+            if (lastniveau > niveau)
             {
-                AppendESC(ESCSequencers.TAB, current.Niveau + TabStart);
-                AppendSPCHAR(SpecialCharacters.BLOCK_BRACKET_CLOSE);
-                AppendESC(ESCSequencers.NEWLINE);
+                for (int n = lastniveau - 1; n >= niveau; n--)
+                {
+                    AppendESC(ESCSequencers.TAB, n + TabStart);
+                    AppendSPCHAR(SpecialCharacters.BLOCK_BRACKET_CLOSE);
+                    AppendESC(ESCSequencers.NEWLINE);
+                }
             }
-            else if (current.Niveau > lastniveau)
+            else if (niveau > lastniveau)
             {
                 AppendESC(ESCSequencers.TAB, lastniveau + TabStart);
                 AppendSPCHAR(SpecialCharacters.BLOCK_BRACKET_OPEN);
@@ -736,8 +739,6 @@ namespace PocketCoder.VP.VPTranslation
         /// <param name="scope">The pages scope</param>
         public void TranslatePage(VPScope scope)
         {
-            // lastniveau is not reset here, so the first row of a page is compared with the last
-            // row of the page before.
             current = VPEnvironment.Instance.GetStartRow(scope);
             TranslationScope = scope;
             // When writing to a stream, each page is buffered. The builder is replaced, so it now
@@ -757,7 +758,7 @@ namespace PocketCoder.VP.VPTranslation
 
             while (current != null)
             {
-                EncapsulateBlock();
+                EncapsulateBlock(current.Niveau);
                 // A head that produced no code gets no newline. The next row then continues on the
                 // same line and is not indented again.
                 if (produce)
@@ -776,6 +777,9 @@ namespace PocketCoder.VP.VPTranslation
                 current = current.Next;
                 line++;
             }
+            // The blocks still open at the page end are closed, so the next page starts at level 0.
+            EncapsulateBlock(0);
+            lastniveau = 0;
 
             if (delay)
             {
@@ -814,7 +818,7 @@ namespace PocketCoder.VP.VPTranslation
         /// </summary>
         public void Start()
         {
-            // Resets per run; lastniveau and tabstart are not reset between pages.
+            // Resets per run; tabstart is not reset between pages, lastniveau is at each page end.
             sb = new StringBuilder();
             Tracer.Reset();
             lastniveau = 0;
