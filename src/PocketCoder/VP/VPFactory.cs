@@ -196,9 +196,15 @@ namespace PocketCoder.VP
                     cur_file = fi.FullName; // save filename for later error message
 
                     reader = new FileStream(cur_file, FileMode.Open);
-                    if (reader.Length > 0)
-                        loader.Load(reader);
-                    reader.Close();
+                    try
+                    {
+                        if (reader.Length > 0)
+                            loader.Load(reader);
+                    }
+                    finally
+                    {
+                        reader.Close();
+                    }
                 }
             }
             catch (Exception e)

@@ -299,9 +299,10 @@ namespace PocketCoder.VP.VPGraphics
                     // of size of the control
                     string text = comp.Text == "" ? " " : comp.Text;
 
-                    textSize = comp.CreateGraphics().MeasureString(
-                        text,
-                        env.GetFont(env.Scope));
+                    using (Graphics g = comp.CreateGraphics())
+                        textSize = g.MeasureString(
+                            text,
+                            env.GetFont(env.Scope));
                 }
                 catch 
                 {
