@@ -910,8 +910,11 @@ namespace PocketCoder.VP.VPTranslation
                 // Any failure, including a missing template, surfaces as VPTranslationException.
                 throw new VPTranslationException(Resources.getStr("Translation process failed"), e);
             }
-            if (fs != null)
-                fs.Close();
+            finally
+            {
+                if (fs != null)
+                    fs.Close();
+            }
         }
 
         /// <summary>
@@ -923,9 +926,15 @@ namespace PocketCoder.VP.VPTranslation
         {
             // Without a stream, output only builds up in the builder and pages are not buffered.
             this.output = output == null? null : new StreamWriter(output);
-            Start();
-            SimpleTranslate();
-            Close();
+            try
+            {
+                Start();
+                SimpleTranslate();
+            }
+            finally
+            {
+                Close();
+            }
             // Read after Close, which leaves the error queue intact.
             return !Tracer.IsDefectiveCode();
         }
@@ -1046,6 +1055,8 @@ namespace PocketCoder.VP.VPTranslation
                 }
                 catch (Exception e)
                 {
+                    if (fs != null)
+                        fs.Close();
                     throw new VPTranslationException(Resources.getStr("Unable to load translator info file"), e);
                 }
             }
