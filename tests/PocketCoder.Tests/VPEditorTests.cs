@@ -6,6 +6,7 @@ using PocketCoder.VP;
 using PocketCoder.VP.VPControls;
 using PocketCoder.VP.VPGraphics;
 using PocketCoder.VP.VPLogics;
+using PocketCoder.VP.VPTranslation;
 using Xunit;
 using static PocketCoder.Tests.Drive;
 
@@ -85,6 +86,20 @@ namespace PocketCoder.Tests
             Env.Factory.ReplaceByAssignment((VPDynComponent)arg, Env.Manager.GetVariable("i", VPScope.MAIN));
         }
 
+        /// <summary>Global: arr, an Integer array of the given length, made by the array control.</summary>
+        static VPComponent GlobalArray(string length)
+        {
+            VPComponent row = Row(VPScope.GLOBAL, 0);
+            VPCreateArrayControl control = new VPCreateArrayControl(true, false, false, true);
+            control.Show();
+            control.Controls["nameInput"].Text = "arr";
+            ((CheckBox)control.Controls["checkBox"]).Checked = false;
+            control.Controls["lengthInput"].Text = length;
+            ((ComboBox)control.Controls["typeComboBox"]).SelectedItem = "Integer";
+            Ok(control).PerformClick();
+            return row;
+        }
+
         [Fact]
         public void ANewModuleHasMainReceiveAndGlobalWithOneBlockAndTheDebugTab()
         {
@@ -151,14 +166,7 @@ namespace PocketCoder.Tests
         [Fact]
         public void ConvertAndTheArrayControlBuildATypedArrayVariable()
         {
-            VPComponent row = Row(VPScope.GLOBAL, 0);
-            VPCreateArrayControl control = new VPCreateArrayControl(true, false, false, true);
-            control.Show();
-            control.Controls["nameInput"].Text = "arr";
-            ((CheckBox)control.Controls["checkBox"]).Checked = false;
-            control.Controls["lengthInput"].Text = "3";
-            ((ComboBox)control.Controls["typeComboBox"]).SelectedItem = "Integer";
-            Ok(control).PerformClick();
+            VPComponent row = GlobalArray("3");
 
             VPComponent array = row.GetRightChild();
             Type(array.Children[0].GetLeftChild(), true, "1");
@@ -214,6 +222,54 @@ namespace PocketCoder.Tests
             Env.Clipboard.Paste(Row(VPScope.RECEIVE, 0));
             Assert.Equal(3, Env.TabControl.SelectedIndex);
             Assert.Contains("Variable \"i\" does not exists within scope RECEIVE", Box("clipPanel", "clipBox"));
+        }
+
+        [Fact]
+        public void NestedRowsAreDisposedOnceAndCollapsingRepaintsToTheBottom()
+        {
+            int disposed = 0, bottom = 0;
+            foreach (VPScope scope in new[] { VPScope.MAIN, VPScope.RECEIVE })
+            {
+                Menu(Row(scope, 0), "while");
+                Menu(Row(scope, 1), "while");
+                Row(scope, 2).ComponentRow.Disposed += delegate { disposed++; };
+            }
+            XVPTreeView tree = Env.GetTreeView(VPScope.MAIN);
+            tree.Invalidated += (s, e) => bottom = System.Math.Max(bottom, e.InvalidRect.Bottom);
+
+            Row(VPScope.MAIN, 0).ComponentRow.HostNode.Expanded = false;
+            Assert.Equal(tree.Height, bottom);
+            Env.Delete(Row(VPScope.MAIN, 0));
+            Env.Close(false);
+            Assert.Equal(2, disposed);
+        }
+
+        [Fact]
+        public void EncapsulatedBlocksAreClosedOnEachLevelAndAtThePageEnd()
+        {
+            Menu(Row(VPScope.MAIN, 0), "while");
+            Menu(Row(VPScope.MAIN, 1), "while");
+            Env.Delete(Row(VPScope.MAIN, 3));
+            Menu(Row(VPScope.RECEIVE, 0), "while");
+            Env.Delete(Row(VPScope.RECEIVE, 2));
+            Env.Translator.SetOptions(VPTranslator.TOption.ENCAPSULATE_BLOCKS, false);
+            string code;
+            try { code = Env.Translator.Translate(); }
+            finally { Env.Translator.SetOptions(Env.Translator.GetInfos().GetOptions(), true); }
+
+            Assert.Contains("\t\t\t\t\tpass\r\n\t\t\t\t}\r\n\t\t\t}\r\n\t\t\tpass\r\n\t\t}\r\n", code);
+            Assert.EndsWith("\t\t\t\tpass\r\n\t\t\t}\r\n\t\t}\r\n", code);
+        }
+
+        [Fact]
+        public void ADeletedUseOfAnArrayIsNoLongerRenamed()
+        {
+            GlobalArray("1");
+            VPComponent arg = Menu(Row(VPScope.MAIN, 0), "output").Children[0];
+            Env.Factory.ReplaceByAssignment((VPDynComponent)arg, Env.Manager.GetVariable("arr", VPScope.GLOBAL));
+            Env.Delete(Row(VPScope.MAIN, 0));
+            Type(Row(VPScope.GLOBAL, 0).GetLeftChild(), true, "list");
+            Assert.Equal("arr", arg.Text);
         }
 
         [Fact]
