@@ -360,14 +360,14 @@ namespace PocketCoder
                 // ModuleFolder + "py__" + name + ExtensionPY, so both files are overwritten each
                 // time.
                 FileStream output = new FileStream(mod.Path, FileMode.Create, FileAccess.Write, FileShare.None);
-                container.write(output);
-                output.Close();
+                try { container.write(output); }
+                finally { output.Close(); }
 
                 output = new FileStream((string)OptionStorage.Instance.getValue("ModuleFolder") +
                                       "py__" + mod.Name + (string)OptionStorage.Instance.getValue("ExtensionPY")
                                       , FileMode.Create, FileAccess.Write, FileShare.None);
-                code.write(output);
-                output.Close();
+                try { code.write(output); }
+                finally { output.Close(); }
 
                 LFW_Manager.Instance.logUser("Saving py__" + mod.Name + " to " + mod.Path + " was succesfull.");
             }

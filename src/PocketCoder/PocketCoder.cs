@@ -196,6 +196,7 @@ namespace PocketCoder
 				{
 					caller.Close();
 				}
+				return;
 			}
 
 			// start components
@@ -285,8 +286,8 @@ namespace PocketCoder
 				// FileMode.Open throws when the file does not exist; the caller then keeps the
 				// defaults.
 				FileStream fs = new FileStream(DEFAULT_optionspath, FileMode.Open, FileAccess.Read);
-				OptionStorage.Instance.read(fs);
-				fs.Close();
+				try { OptionStorage.Instance.read(fs); }
+				finally { fs.Close(); }
 				return true;
 			}
 			catch (Exception)
@@ -305,8 +306,8 @@ namespace PocketCoder
 			{
 				// FileMode.Create overwrites an existing options file completely.
 				FileStream fs = new FileStream(DEFAULT_optionspath, FileMode.Create, FileAccess.Write);
-				OptionStorage.Instance.write(fs);
-				fs.Close();
+				try { OptionStorage.Instance.write(fs); }
+				finally { fs.Close(); }
 			}
 			catch (Exception e)
 			{

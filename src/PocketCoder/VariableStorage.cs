@@ -99,7 +99,7 @@ namespace PocketCoder
 
         public Option getOption(String key)
         {
-            if (myOptions == null)
+            if (myOptions == null || !myOptions.ContainsKey(key))
             {
                 return null;
             }
@@ -129,7 +129,7 @@ namespace PocketCoder
 
         public String getDescription(String key)
         {
-            if (myOptions == null || myOptions[key] == null)
+            if (myOptions == null || !myOptions.ContainsKey(key) || myOptions[key] == null)
             {
                 return null;
             }

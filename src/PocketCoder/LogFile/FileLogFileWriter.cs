@@ -40,7 +40,7 @@ namespace PocketCoder.LogFile
                 if (File.Exists(filename))
                 {
                     FileInfo f = new FileInfo(filename);
-                    String alterName = f.DirectoryName + "OLD" + f.Name;
+                    String alterName = Path.Combine(f.DirectoryName, "OLD" + f.Name);
                     if (File.Exists(alterName))
                     {
                         File.Delete(alterName);
