@@ -9,11 +9,12 @@ namespace PocketCoder.Tests
         [Fact]
         public void EncodedPackageDecodesToItsParametersAndData()
         {
-            string message = new PythonEncoder().encode(new DataPackage(PythonConfig.OPCODE.DATA, "payload 1.x", "receiver", "sender"));
+            DataPackage package = new DataPackage(PythonConfig.OPCODE.DATA, "payload 1.x", "receiver", "sender");
+            string message = new PythonEncoder().encode(package);
 
             DataPackage decoded = new PythonDecoder().decode(message);
 
-            Assert.Equal(message, new DataPackage(PythonConfig.OPCODE.DATA, "payload 1.x", "receiver", "sender").ToString());
+            Assert.Equal(message, package.ToString());
 
             Assert.Equal(new[] { "receiver", "sender" }, decoded.Parameter);
             Assert.Equal("payload 1.x", decoded.Daten);
