@@ -49,14 +49,14 @@ namespace PocketCoder.ExeCom
         /// Shared counter that numbers handler threads; the increment is not atomic, so two threads
         /// starting at once may get the same name.
         /// </summary>
-        static int testtest = 0;
+        static int handlerNumber = 0;
 
         /// <summary>
         /// Thread function
         /// </summary>
         private void Process()
         {
-            System.Threading.Thread.CurrentThread.Name = "TCP Handler Nr.: " + testtest++;
+            System.Threading.Thread.CurrentThread.Name = "TCP Handler Nr.: " + handlerNumber++;
             if (ClientSocket != null)
             {
                 byte[] buffer;
