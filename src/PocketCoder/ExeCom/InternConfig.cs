@@ -107,7 +107,7 @@ namespace PocketCoder.ExeCom
         /// <summary>
         /// Das ausführbare Objekt
         /// </summary>
-        public delegate void Operation(params string[] bla);
+        public delegate void Operation(params string[] parameters);
 
     }
 }
