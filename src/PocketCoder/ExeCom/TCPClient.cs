@@ -44,8 +44,8 @@ namespace PocketCoder.ExeCom
         /// <summary>
         /// Message is sent to Python
         /// </summary>
-        /// <param name="me">Message</param>
-        public void send(string me)
+        /// <param name="message">Message</param>
+        public void send(string message)
         {
                     monitor.WaitOne();
 	                try
@@ -80,13 +80,13 @@ namespace PocketCoder.ExeCom
 	                    if (netStream.CanWrite)
 	                    {
                             // ASCII encoding: characters outside ASCII are sent as '?'.
-                            byte[] sendBytes = Encoding.ASCII.GetBytes(me);
+                            byte[] sendBytes = Encoding.ASCII.GetBytes(message);
 	                        netStream.Write(sendBytes,0,sendBytes.Length);
 	                        netStream.Close();
 	                    }
 	                    else
 	                    {
-	                        global::PocketCoder.LogFile.LFW_Manager.Instance.log(global::PocketCoder.LogFile.LFW_Manager.LogLevel.DEBUG_MESSAGE, "TCPClient: "+Resources.getStr("Unable to write to specified stream. Discarding this message: ")+ me);
+	                        global::PocketCoder.LogFile.LFW_Manager.Instance.log(global::PocketCoder.LogFile.LFW_Manager.LogLevel.DEBUG_MESSAGE, "TCPClient: "+Resources.getStr("Unable to write to specified stream. Discarding this message: ")+ message);
 	                    }
 	
 	                    tcpClient.Close();

@@ -18,11 +18,11 @@ namespace PocketCoder.ExeCom
          /// Handler for a reqest of a Python script
          /// </summary>
          /// <param name="ClientSocket">Client Socket with contact data</param>
-         /// <param name="me">Reference to me for callback</param>
-        public TCPClientHandler(TcpClient ClientSocket, TCPServer.sendDataToBrain me)
+         /// <param name="brain">Reference to me for callback</param>
+        public TCPClientHandler(TcpClient ClientSocket, TCPServer.sendDataToBrain brain)
         {
             this.ClientSocket = ClientSocket;
-            myBrain = me;
+            myBrain = brain;
         }
 
         /// <summary>
