@@ -13,7 +13,7 @@ namespace PocketCoder
 		/// Called by the core with incoming network data.
 		/// </summary>
 		void recData(NetData data );
-		void recModuleList (ModuleList e);
+		void recModuleList (ModuleList list);
 		/// <summary>
 		/// Lets the network thread fetch the local list to answer remote requests.
 		/// </summary>
