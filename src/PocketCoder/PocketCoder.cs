@@ -253,7 +253,7 @@ namespace PocketCoder
 				catch (Exception)
 				{
 					LFW_Manager.Instance.logError(Resources.getStr("Unable to initialize network. Starting in offline mode."));
-					myNet = new OfflineNetIft();
+					myNet = new OfflineNetItf();
 				}
 
 				caller.increaseBar(10);

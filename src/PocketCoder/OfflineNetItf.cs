@@ -5,7 +5,7 @@ using PocketCoder.LogFile;
 
 namespace PocketCoder
 {
-    class OfflineNetIft: NetKernInterface
+    class OfflineNetItf: NetKernInterface
     {
         public void netInit(Int32 port, String Multicastgroup, KernNetInterface myKern)
         {
