@@ -18,7 +18,7 @@ namespace PocketCoder {
             xmlns.Add("xsi", "http://www.w3.org/2001/XMLSchema-instance");
             return xmlns;
         }
-        public static string TargetNamespace { get { return (string)"http://www.w3.org/2001/XMLSchema"; } }
+        public static string TargetNamespace { get { return "http://www.w3.org/2001/XMLSchema"; } }
         public static Object FromXml(string Xml, Type ObjType) {
             try {
                 XmlSerializer ser = new XmlSerializer(ObjType, TargetNamespace);
