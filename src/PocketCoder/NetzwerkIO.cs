@@ -152,9 +152,7 @@ namespace PocketCoder
                                 { //Prüft ob die übergebenen Daten Serialized sind
 
                                     //KernNetInterface Objekt deserialisieren
-                                    object obj = new object();
-                                    obj = Serializer.FromXml(split[2], typeof(NetData));
-                                    NetData newdata = (NetData)obj;
+                                    NetData newdata = (NetData)Serializer.FromXml(split[2], typeof(NetData));
                                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("Deserializing done"));
 
                                     if (newdata.type == 0) //Nachricht
@@ -185,9 +183,7 @@ namespace PocketCoder
 
                                     if (joinedData.IndexOf("<?xml") == 0 && joinedData.IndexOf("</xs:NetData>") != -1)
                                     {
-                                        object joinedObj = new object();
-                                        joinedObj = Serializer.FromXml(joinedData, typeof(NetData));
-                                        NetData joinedNetData = (NetData)joinedObj;
+                                        NetData joinedNetData = (NetData)Serializer.FromXml(joinedData, typeof(NetData));
 
                                         if (joinedNetData.type == 0) //Nachricht
                                         {
@@ -243,19 +239,14 @@ namespace PocketCoder
 
                 tempNMList.xmlModules.Add(tempNetModuleXML);
             }
-            string tmpString = Serializer.ToXml(tempNMList, typeof(NetModuleList));
-            remModData.data = tmpString;
+            remModData.data = Serializer.ToXml(tempNMList, typeof(NetModuleList));
             send(remModData);
             LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("Sent internal module list"));
 
         }
         private void processIncomingModuleList(String xmlModuleList)
         {
-            String tmpDataString = xmlModuleList;
-
-            NetModuleList tempNMList = new NetModuleList();
-            Object tempObject = Serializer.FromXml(tmpDataString, typeof(NetModuleList));
-            tempNMList = (NetModuleList)tempObject;
+            NetModuleList tempNMList = (NetModuleList)Serializer.FromXml(xmlModuleList, typeof(NetModuleList));
 
             ModuleList remList = new ModuleList();
             for (int i = 0; i < tempNMList.xmlModules.Count; i++)
