@@ -40,7 +40,7 @@ namespace PocketCoder
         private static NetzwerkIO _instance;
 
         //Objekte
-        private Socket s; //Senden- und Emfpangen-Socket
+        private Socket socket; //Senden- und Emfpangen-Socket
         private IPEndPoint ipep; //Sender-Endpoint
         private IPEndPoint remoteEnd; //Multicast-Endpoint
         private IPAddress multicastIp; //Multicast-IP
@@ -90,12 +90,12 @@ namespace PocketCoder
                 {
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("Creating UDP socket..."));
                     //Allgemeine Sockeninitialisierung
-                    s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("UDP socket initialized"));
 
                     //IPEndpunkt des Senders initialisieren, auf einen Port binden
                     ipep = new IPEndPoint(IPAddress.Any, port);
-                    s.Bind(ipep);
+                    socket.Bind(ipep);
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("UDP socket listening on port") + port);
                     //binden ok
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("Joining multicast group") + multicastgroup);
@@ -105,7 +105,7 @@ namespace PocketCoder
                     multicastIp = IPAddress.Parse(multicastgroup);
 
                     //Socketoptionen setzen: Multicast
-                    s.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(multicastIp, IPAddress.Any));
+                    socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.AddMembership, new MulticastOption(multicastIp, IPAddress.Any));
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE, Resources.getStr("Successfully joined multicast group") + multicastgroup);
 
                     //Senden&Empfangen anschmeissen
@@ -117,7 +117,7 @@ namespace PocketCoder
             catch (Exception e)
             {
                 LFW_Manager.Instance.log(LFW_Manager.LogLevel.DEBUG_MESSAGE, Resources.getStr("Network not initialized"));
-                if (s != null) s.Close();
+                if (socket != null) socket.Close();
                 throw new NetException(Resources.getStr("Initializing network failed"), e);
             }
 
@@ -132,7 +132,7 @@ namespace PocketCoder
             while (true)//Empfangsschleife
             {
                 int received;
-                try { received = s.Receive(recvBuffer); }
+                try { received = socket.Receive(recvBuffer); }
                 catch (SocketException) { continue; }
                 if (received > 0)
                 {
@@ -318,7 +318,7 @@ namespace PocketCoder
                     if (Encoding.UTF8.GetByteCount(stmp) <= BUFFERSIZE)//Falls Paket <= BUFFERSIZE Bytes
                     {
                         sendBuffer = Encoding.UTF8.GetBytes(stmp);
-                        s.SendTo(sendBuffer, remoteEnd);
+                        socket.SendTo(sendBuffer, remoteEnd);
                         sendBuffer = new byte[BUFFERSIZE];
                         break;
                     }
@@ -326,7 +326,7 @@ namespace PocketCoder
                     {
                         //jedes Stück trägt Sender, Empfänger und Zufallszahl; PIECESIZE Zeichen passen in BUFFERSIZE Bytes
                         sendBuffer = Encoding.UTF8.GetBytes(n.modNameSender + SPLITCHAR + n.modNameReceiver + SPLITCHAR + rest.Substring(0, PIECESIZE) + SPLITCHAR + random);
-                        s.SendTo(sendBuffer, remoteEnd);
+                        socket.SendTo(sendBuffer, remoteEnd);
                         rest = rest.Substring(PIECESIZE);// den Rest
                         sendBuffer = new byte[BUFFERSIZE];
                     }
@@ -350,7 +350,7 @@ namespace PocketCoder
                 try
                 {
                     receiveThread.Abort();
-                    s.Close();
+                    socket.Close();
                     LFW_Manager.Instance.log(LFW_Manager.LogLevel.DEBUG_MESSAGE, Resources.getStr("Network closed"));
                     netState = false;
                 }
