@@ -269,7 +269,7 @@ namespace Gui
 			{
                 // Only running internal modules are offered, while every external module is listed
                 // regardless of state.
-                if ((int)o.STATUS == (int)ModuleStatus.ACTIVE)
+                if (o.STATUS == ModuleStatus.ACTIVE)
 				{
 					// The MenuItem is used only to carry the text into the combo box.
 					MenuItem mi = new MenuItem();
