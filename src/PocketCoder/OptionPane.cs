@@ -327,21 +327,19 @@ namespace PocketCoder
             t_netport.Text = ((String)OptionStorage.Instance.getValue("ExternPort"));
             t_pathforlogifle.Text = (String)OptionStorage.Instance.getValue("LFPath");
             t_multicast.Text = (String)OptionStorage.Instance.getValue("Multicastgroup");
-            // LFLevel is read into the variable named MBLL and MBLevel into LFLL below; the names
-            // are swapped, but each value drives the checkbox group matching its key, LFLevel the
-            // logfile boxes and MBLevel the message-box boxes.
-            LFW_Manager.LogLevel MBLL = (LFW_Manager.LogLevel)OptionStorage.Instance.getValue("LFLevel");
-            cb_LF_user.Checked = (MBLL & LFW_Manager.LogLevel.USER_MESSAGE) != 0;
-            cb_LF_error.Checked = (MBLL & LFW_Manager.LogLevel.ERROR_MESSAGE) != 0;
-            cb_LF_debug.Checked = (MBLL & LFW_Manager.LogLevel.DEBUG_MESSAGE) != 0;
-            cb_LF_verbosedebug.Checked = (MBLL & LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE) != 0;
+            // LFLevel drives the logfile boxes and MBLevel the message-box boxes.
+            LFW_Manager.LogLevel LFLL = (LFW_Manager.LogLevel)OptionStorage.Instance.getValue("LFLevel");
+            cb_LF_user.Checked = (LFLL & LFW_Manager.LogLevel.USER_MESSAGE) != 0;
+            cb_LF_error.Checked = (LFLL & LFW_Manager.LogLevel.ERROR_MESSAGE) != 0;
+            cb_LF_debug.Checked = (LFLL & LFW_Manager.LogLevel.DEBUG_MESSAGE) != 0;
+            cb_LF_verbosedebug.Checked = (LFLL & LFW_Manager.LogLevel.VERBOSE_DEBUG_MESSAGE) != 0;
 
             // The message-box group has no verbose-debug checkbox, so a VERBOSE_DEBUG_MESSAGE bit
             // stored under MBLevel is not shown here and is dropped when the form closes.
-            LFW_Manager.LogLevel LFLL = (LFW_Manager.LogLevel)OptionStorage.Instance.getValue("MBLevel");
-            cb_MB_user.Checked = (LFLL & LFW_Manager.LogLevel.USER_MESSAGE) != 0;
-            cb_MB_error.Checked = (LFLL & LFW_Manager.LogLevel.ERROR_MESSAGE) != 0;
-            cb_MB_debug.Checked = (LFLL & LFW_Manager.LogLevel.DEBUG_MESSAGE) != 0;
+            LFW_Manager.LogLevel MBLL = (LFW_Manager.LogLevel)OptionStorage.Instance.getValue("MBLevel");
+            cb_MB_user.Checked = (MBLL & LFW_Manager.LogLevel.USER_MESSAGE) != 0;
+            cb_MB_error.Checked = (MBLL & LFW_Manager.LogLevel.ERROR_MESSAGE) != 0;
+            cb_MB_debug.Checked = (MBLL & LFW_Manager.LogLevel.DEBUG_MESSAGE) != 0;
 
             // The item strings must match what Resources.HumanLanguage returns, or SelectedItem
             // finds no match and nothing is selected.
