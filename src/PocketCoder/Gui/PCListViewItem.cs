@@ -50,48 +50,48 @@ namespace Gui
             List<MenuItem> result = new List<MenuItem>();
             if (this.status == ModuleStatus.STOPPED)
             {
-                MenuItem tempMI1 = new MenuItem();
-                tempMI1.Text = Resources.getStr("Activate Module");
-                tempMI1.Click += new EventHandler(this.parent.onActivate);
-                result.Add(tempMI1);            
+                MenuItem activateItem = new MenuItem();
+                activateItem.Text = Resources.getStr("Activate Module");
+                activateItem.Click += new EventHandler(this.parent.onActivate);
+                result.Add(activateItem);            
             }
             if (this.status == ModuleStatus.ACTIVE)
             {
-                MenuItem tempMI1 = new MenuItem();
-                tempMI1.Text = Resources.getStr("Stop Module");
-                tempMI1.Click += new EventHandler(this.parent.onListExitModule);
-                result.Add(tempMI1);
+                MenuItem stopItem = new MenuItem();
+                stopItem.Text = Resources.getStr("Stop Module");
+                stopItem.Click += new EventHandler(this.parent.onListExitModule);
+                result.Add(stopItem);
 
 
-                MenuItem tempMI2 = new MenuItem();
-                tempMI2.Text = Resources.getStr("Show Tab");
-                tempMI2.Click += new EventHandler(this.parent.onShowTab);
-                result.Add(tempMI2);
+                MenuItem showTabItem = new MenuItem();
+                showTabItem.Text = Resources.getStr("Show Tab");
+                showTabItem.Click += new EventHandler(this.parent.onShowTab);
+                result.Add(showTabItem);
 
                 if (this.modus == ModuleMode.MAIN)
                 {
-                    MenuItem tempMI4 = new MenuItem();
-                    tempMI4.Text = Resources.getStr("Restart");
-                    tempMI4.Click += new EventHandler(this.parent.onRestart);
-                    result.Add(tempMI4);
+                    MenuItem restartItem = new MenuItem();
+                    restartItem.Text = Resources.getStr("Restart");
+                    restartItem.Click += new EventHandler(this.parent.onRestart);
+                    result.Add(restartItem);
                 }
             }
 
-            MenuItem tempMI3 = new MenuItem();
-            tempMI3.Text = Resources.getStr("Edit Module");
-            tempMI3.Click += new EventHandler(this.parent.onEditModule);
-            result.Add(tempMI3);
+            MenuItem editItem = new MenuItem();
+            editItem.Text = Resources.getStr("Edit Module");
+            editItem.Click += new EventHandler(this.parent.onEditModule);
+            result.Add(editItem);
 
 
-            MenuItem tempMI5 = new MenuItem();
-            tempMI5.Text = Resources.getStr("Remove Module");
-            tempMI5.Click += new EventHandler(this.parent.onRemove);
-            result.Add(tempMI5);
+            MenuItem removeItem = new MenuItem();
+            removeItem.Text = Resources.getStr("Remove Module");
+            removeItem.Click += new EventHandler(this.parent.onRemove);
+            result.Add(removeItem);
 
-            MenuItem tempMI6 = new MenuItem();
-            tempMI6.Text = Resources.getStr("Info");
-            tempMI6.Click += new EventHandler(this.parent.onInfo);
-            result.Add(tempMI6);
+            MenuItem infoItem = new MenuItem();
+            infoItem.Text = Resources.getStr("Info");
+            infoItem.Click += new EventHandler(this.parent.onInfo);
+            result.Add(infoItem);
 
             return result;
         }
