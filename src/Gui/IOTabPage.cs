@@ -20,7 +20,7 @@ namespace Gui
 		//Controls
 		private TextBox output, input;
 		private ComboBox combobox;
-		private Label lab1, lab2, lab3;
+		private Label transferLabel, inputLabel, receiverLabel;
 		private Button buttonOkSend;
         private ModuleMode modulModus;
 
@@ -86,29 +86,29 @@ namespace Gui
 			input.LostFocus += new EventHandler(onInputLostFocus);
 			input.KeyPress += new KeyPressEventHandler(onKeyPress);
 			
-			lab1 = new Label();
-			lab1.Text = Resources.getStr("Transfer");
-			lab1.Size = new Size(200, 35);
-			lab1.Location = new Point(20, 5);
+			transferLabel = new Label();
+			transferLabel.Text = Resources.getStr("Transfer");
+			transferLabel.Size = new Size(200, 35);
+			transferLabel.Location = new Point(20, 5);
 			
-			lab2 = new Label();
-			lab2.Text = Resources.getStr("Input");
+			inputLabel = new Label();
+			inputLabel.Text = Resources.getStr("Input");
 
-			lab3 = new Label();
+			receiverLabel = new Label();
 
             Controls.Add(output);
-			Controls.Add(lab1);
+			Controls.Add(transferLabel);
 			Controls.Add(input);
-			Controls.Add(lab2);
+			Controls.Add(inputLabel);
 		}
 		/// <summary>
-		/// Must run after createTextBoxes, which constructs the combo box and lab3 this method
+		/// Must run after createTextBoxes, which constructs the combo box and receiverLabel this method
 		/// fills in.
 		/// </summary>
 		private void createComboBox()
 		{
-			lab3.Text = Resources.getStr("Receiver");
-			lab3.Size = new Size(130, 35);
+			receiverLabel.Text = Resources.getStr("Receiver");
+			receiverLabel.Size = new Size(130, 35);
 
 
 			actualizeCombobox();
@@ -117,7 +117,7 @@ namespace Gui
 			combobox.SelectedIndex = 0;
 			combobox.KeyPress += new KeyPressEventHandler(onKeyPress);
 
-			Controls.Add(lab3);
+			Controls.Add(receiverLabel);
 			Controls.Add(combobox);
 		}
 		private void createButton()
@@ -188,7 +188,7 @@ namespace Gui
                 String dataToSend = input.Text;
                 input.Text = "";
                 input.ReadOnly = true;
-                lab2.Text = Resources.getStr("Output");
+                inputLabel.Text = Resources.getStr("Output");
                 buttonOkSend.Enabled = false;
                 // Non-manual modules only answer their own prompt, so sender and receiver are both
                 // this module.
@@ -230,15 +230,15 @@ namespace Gui
 			int width = s.Width-2*border;
 
 			buttonOkSend.Location = new Point(s.Width-border-buttonOkSend.Width, s.Height-buttonOkSend.Height-10);
-			lab3.Location = new Point(border, s.Height-buttonOkSend.Height-lab3.Height-20);
-			combobox.Bounds = new Rectangle(border+lab3.Width+10, s.Height-buttonOkSend.Height-lab3.Height-20, width-lab3.Width-10, 35);
+			receiverLabel.Location = new Point(border, s.Height-buttonOkSend.Height-receiverLabel.Height-20);
+			combobox.Bounds = new Rectangle(border+receiverLabel.Width+10, s.Height-buttonOkSend.Height-receiverLabel.Height-20, width-receiverLabel.Width-10, 35);
 
-			input.Bounds = new Rectangle(border, s.Height-buttonOkSend.Height-lab3.Height-40-30, width, 40);
-			lab2.Location = new Point(border, input.Top-35);
-			lab2.Size = new Size(width, 35);
+			input.Bounds = new Rectangle(border, s.Height-buttonOkSend.Height-receiverLabel.Height-40-30, width, 40);
+			inputLabel.Location = new Point(border, input.Top-35);
+			inputLabel.Size = new Size(width, 35);
 			// The output box takes the height between its 40 pixel top offset and the prompt
 			// label; a small visible area can make this negative.
-			output.Bounds = new Rectangle(border, 40, width, lab2.Top-45);
+			output.Bounds = new Rectangle(border, 40, width, inputLabel.Top-45);
 		}
 
 		/// <summary>
@@ -297,7 +297,7 @@ namespace Gui
 		/// </summary>
 		public void stdInRequest(String prompt)
 		{
-			lab2.Text = prompt;
+			inputLabel.Text = prompt;
 			input.ReadOnly = false;
 			buttonOkSend.Enabled = true;
 			// Marks the next send as a stdin answer instead of a data transfer.
