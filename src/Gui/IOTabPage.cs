@@ -271,22 +271,15 @@ namespace Gui
                 // regardless of state.
                 if (o.STATUS == ModuleStatus.ACTIVE)
 				{
-					// The MenuItem is used only to carry the text into the combo box.
-					MenuItem mi = new MenuItem();
-					mi.Text = o.Text;
-
 					receiverList.Add(o.Text);
-					combobox.Items.Add(mi.Text);
+					combobox.Items.Add(o.Text);
 				}
 			}
 			//externProg
 			foreach(PCListViewItem o in parent.MODULELISTEXT)
 			{
-				MenuItem mi = new MenuItem();
-				mi.Text = o.Text;
-
 				receiverList.Add(o.Text);
-				combobox.Items.Add(mi.Text);
+				combobox.Items.Add(o.Text);
 			}
 			// Throws when no receiver is found, since index 0 does not exist in an empty list.
 			combobox.SelectedIndex = 0;
