@@ -20,7 +20,7 @@ namespace PocketCoder
         private Label l_netPort;
         private TextBox t_multicast;
         private Label l_multicastgroup;
-        private TextBox t_pathforlogifle;
+        private TextBox t_pathforlogfile;
         private Button b_logfilepath;
         private Label l_logfilepath;
         private CheckBox cb_MB_user;
@@ -74,7 +74,7 @@ namespace PocketCoder
             this.cb_MB_debug = new System.Windows.Forms.CheckBox();
             this.cb_MB_error = new System.Windows.Forms.CheckBox();
             this.l_showMB = new System.Windows.Forms.Label();
-            this.t_pathforlogifle = new System.Windows.Forms.TextBox();
+            this.t_pathforlogfile = new System.Windows.Forms.TextBox();
             this.b_logfilepath = new System.Windows.Forms.Button();
             this.l_logfilepath = new System.Windows.Forms.Label();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
@@ -194,7 +194,7 @@ namespace PocketCoder
             this.debugpage.Controls.Add(this.cb_MB_debug);
             this.debugpage.Controls.Add(this.cb_MB_error);
             this.debugpage.Controls.Add(this.l_showMB);
-            this.debugpage.Controls.Add(this.t_pathforlogifle);
+            this.debugpage.Controls.Add(this.t_pathforlogfile);
             this.debugpage.Controls.Add(this.b_logfilepath);
             this.debugpage.Controls.Add(this.l_logfilepath);
             this.debugpage.Location = new System.Drawing.Point(0, 0);
@@ -272,13 +272,13 @@ namespace PocketCoder
             this.l_showMB.Size = new System.Drawing.Size(206, 20);
             this.l_showMB.Text = "Show MessageBox:";
             //
-            // t_pathforlogifle
+            // t_pathforlogfile
             //
-            this.t_pathforlogifle.Location = new System.Drawing.Point(7, 30);
-            this.t_pathforlogifle.Name = "t_pathforlogifle";
-            this.t_pathforlogifle.Size = new System.Drawing.Size(226, 21);
-            this.t_pathforlogifle.TabIndex = 2;
-            this.t_pathforlogifle.Text = "logfile.txt";
+            this.t_pathforlogfile.Location = new System.Drawing.Point(7, 30);
+            this.t_pathforlogfile.Name = "t_pathforlogfile";
+            this.t_pathforlogfile.Size = new System.Drawing.Size(226, 21);
+            this.t_pathforlogfile.TabIndex = 2;
+            this.t_pathforlogfile.Text = "logfile.txt";
             //
             // b_logfilepath
             //
@@ -325,7 +325,7 @@ namespace PocketCoder
 
             InitializeComponent();
             t_netport.Text = ((String)OptionStorage.Instance.getValue("ExternPort"));
-            t_pathforlogifle.Text = (String)OptionStorage.Instance.getValue("LFPath");
+            t_pathforlogfile.Text = (String)OptionStorage.Instance.getValue("LFPath");
             t_multicast.Text = (String)OptionStorage.Instance.getValue("Multicastgroup");
             // LFLevel drives the logfile boxes and MBLevel the message-box boxes.
             LFW_Manager.LogLevel LFLL = (LFW_Manager.LogLevel)OptionStorage.Instance.getValue("LFLevel");
@@ -383,7 +383,7 @@ namespace PocketCoder
             // FileInfo turns the chosen name into an absolute path, so the stored LFPath does not
             // depend on the working directory.
             System.IO.FileInfo fi = new System.IO.FileInfo(openFileDialog1.FileName);
-            t_pathforlogifle.Text = fi.FullName;
+            t_pathforlogfile.Text = fi.FullName;
         }
 
         /** Write the changed settings into the optionstorage.
@@ -392,7 +392,7 @@ namespace PocketCoder
         {
             //saving options into storage
             OptionStorage.Instance.setValue("ExternPort", t_netport.Text);
-            OptionStorage.Instance.setValue("LFPath", t_pathforlogifle.Text);
+            OptionStorage.Instance.setValue("LFPath", t_pathforlogfile.Text);
             OptionStorage.Instance.setValue("Multicastgroup", t_multicast.Text);
 
             // The mask starts at USER_MESSAGE and is reset to 0 when User is unchecked; other
