@@ -490,7 +490,7 @@ namespace PocketCoder
             {
                 // Only checks that the text parses as an IP address; the range named in the
                 // message is not checked here.
-                IPAddress mc = IPAddress.Parse(t_multicast.Text);
+                IPAddress.Parse(t_multicast.Text);
                 ports_Label.Text = "";
                 ports_Label.ForeColor = System.Drawing.Color.Black;
             }
