@@ -36,14 +36,14 @@ namespace Gui
         private void createMainMenu()
         {
             MainMenu menu = new MainMenu();
-            MenuItem mmpc_file = new MenuItem();
+            MenuItem mmmodule = new MenuItem();
             MenuItem mmwindow = new MenuItem(); // Window
             MenuItem mmhelp = new MenuItem(); // Info
             MenuItem mmsave = new MenuItem();
             MenuItem mmmlist = new MenuItem();
             MenuItem mmiowindow = new MenuItem();
 
-            mmpc_file.Text = Resources.getStr("Mmodule"); ;
+            mmmodule.Text = Resources.getStr("Mmodule"); ;
             mmwindow.Text = Resources.getStr("Window");
             mmhelp.Text = "?";
             mmsave.Text = Resources.getStr("Save");
@@ -54,12 +54,12 @@ namespace Gui
             mmmlist.Click += new EventHandler(onViewList);
             mmiowindow.Click += new EventHandler(onIOView);
 
-            mmpc_file.MenuItems.Add(mmsave);
+            mmmodule.MenuItems.Add(mmsave);
 
             mmwindow.MenuItems.Add(mmmlist);
             mmwindow.MenuItems.Add(mmiowindow);
 
-            menu.MenuItems.Add(mmpc_file);
+            menu.MenuItems.Add(mmmodule);
             menu.MenuItems.Add(mmwindow);
             menu.MenuItems.Add(mmhelp);
 
