@@ -16,9 +16,7 @@ namespace Gui
         Label lab;
         private static void Main()
         {
-            PCSplash Splash = new PCSplash();
-
-            Application.Run(Splash);
+            Application.Run(new PCSplash());
         }
         bool firstActivated = true;
 
