@@ -47,8 +47,7 @@ namespace Entities
             public int Add( Module me )
             {
                 this.isSorted = false;
-                int ret = this.myModules.Add(me);
-                return ret;
+                return this.myModules.Add(me);
             }
 
             
@@ -194,8 +193,7 @@ namespace Entities
             {
                 if (x is Module && y is String)
                 {
-                    int res = ((Module)x).Name.CompareTo((String)y);
-                    return res;
+                    return ((Module)x).Name.CompareTo((String)y);
                 }
 			
                 if (y is Module && x is String)

@@ -135,8 +135,7 @@ namespace PocketCoder
         private void myServerThread()
         {
             // Start listening...
-            string i = (string)OptionStorage.Instance.getValue("PythonPort");
-            int port = int.Parse(i);
+            int port = int.Parse((string)OptionStorage.Instance.getValue("PythonPort"));
 
             // Start the server
             TCPServer.setupInstance(port, new TCPServer.sendDataToBrain(incoming.incomingData));

@@ -58,16 +58,13 @@ namespace PocketCoder.LogFile
         {
             // A new delegate for the same method and target equals the one subscribed in the
             // constructor, so -= removes it.
-            LFW_Manager.LFW_ManagerLogEventHandler LogHndl     = new LFW_Manager.LFW_ManagerLogEventHandler(log);
-
-            LFW_Manager.Instance.newLog     -= LogHndl;
+            LFW_Manager.Instance.newLog     -= new LFW_Manager.LFW_ManagerLogEventHandler(log);
         }
 
         public void UnregisterClose()
         {
 
-            LFW_Manager.LFW_ManagerClosingEventHandler CloseHndl = new LFW_Manager.LFW_ManagerClosingEventHandler(close);
-            LFW_Manager.Instance.closing    -= CloseHndl;
+            LFW_Manager.Instance.closing    -= new LFW_Manager.LFW_ManagerClosingEventHandler(close);
 
         }
 
