@@ -151,7 +151,7 @@ namespace PocketCoder
                 using (XmlWriter writer = XmlWriter.Create(to))
                 {
 
-                    serializer.Serialize((XmlWriter)writer, options);
+                    serializer.Serialize(writer, options);
                 }
             }
             catch (Exception e)
