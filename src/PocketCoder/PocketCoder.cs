@@ -81,8 +81,8 @@ namespace PocketCoder
 				OptionStorage.Instance.Add("ModuleFolder", "\\My Documents\\PocketCoder\\", "Folder containing the Modules");
 				// Stored as ints because setupLogfile unboxes these values directly to
 				// LFW_Manager.LogLevel; a value of another type makes that cast throw.
-				OptionStorage.Instance.Add("LFLevel", 4, "Level for the Logfilewriter");
-				OptionStorage.Instance.Add("MBLevel", 3, "Level for the MessageBox");
+				OptionStorage.Instance.Add("LFLevel", (int) LFW_Manager.LogLevel.DEBUG_MESSAGE, "Level for the Logfilewriter");
+				OptionStorage.Instance.Add("MBLevel", (int) (LFW_Manager.LogLevel.USER_MESSAGE | LFW_Manager.LogLevel.ERROR_MESSAGE), "Level for the MessageBox");
 				// getExecutingPath ends with a backslash, so the folder name can be appended
 				// directly.
 				OptionStorage.Instance.Add("PythonFolder", getExecutingPath() + "Python24\\", "Folder of the Python Executable");
