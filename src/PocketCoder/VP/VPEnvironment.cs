@@ -699,8 +699,8 @@ namespace PocketCoder.VP
 
             // Current must be a VPDynComponent, otherwise the cast throws. Error messages pair
             // with the constraints by index.
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-												new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+												new VPInputConstraint(delegate(string input)
 												{
 													try
 													{
@@ -718,8 +718,8 @@ namespace PocketCoder.VP
 
         private void ShowIntegerInput(bool rename)
         {
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-												new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+												new VPInputConstraint(delegate(string input)
 												{
 													try
 													{
@@ -739,8 +739,8 @@ namespace PocketCoder.VP
         private void ShowStringInput(bool rename)
         {
 
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-												new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+												new VPInputConstraint(delegate(string input)
 												{
 													// Any text is accepted, so the single message is
 													// never shown.
@@ -753,24 +753,24 @@ namespace PocketCoder.VP
         private void ShowIndentifierInput(bool rename)
         {
 
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-			new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+			new VPInputConstraint(delegate(string input)
 			{
 				return Regex.Match(input,VPEnvironment.IDPATTERN).Success;
 					
 			}),
-			new VPInputContstraint(delegate(string input)
+			new VPInputConstraint(delegate(string input)
 			{
 					// A name already bound to a variable is allowed here only when the parent
 					// logic is a primitive constructor.
 					VPVariable varOut = VPFactoryManagement.Instance.GetVariable(input,Current.Scope);
 					return ((varOut==null)|| Current.Super.Logic.IsPrimConstructor());						
 			}),
-			new VPInputContstraint(delegate(string input){
+			new VPInputConstraint(delegate(string input){
 				VPVariable varOut = VPFactoryManagement.Instance.GetVariable(input,Current.Scope);
 				return (varOut == null);
 			}),
-			new VPInputContstraint(delegate(string input)
+			new VPInputConstraint(delegate(string input)
 			{
 					VPVariable varOut = VPFactoryManagement.Instance.GetVariable(input,Current.Scope);
 					// A final variable is rejected only when Current is an adoptable

@@ -9,7 +9,7 @@ namespace PocketCoder.VP.VPControls
 	/// <summary>
 	/// Returns true when the input text is acceptable.
 	/// </summary>
-	public delegate bool VPInputContstraint(string input);
+	public delegate bool VPInputConstraint(string input);
 	
 	#endregion
 

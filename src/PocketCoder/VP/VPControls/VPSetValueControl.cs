@@ -10,7 +10,7 @@ namespace PocketCoder.VP.VPControls {
 
 		private TextBox textBox;
 
-		private VPInputContstraint[] constraint;
+		private VPInputConstraint[] constraint;
 		private VPDynComponent comp;
 		private string[] message;
 		private string oldtext;
@@ -103,7 +103,7 @@ namespace PocketCoder.VP.VPControls {
 			TextField.Text=prefix+"var"+varix;
 		}
 
-		public void Show(VPDynComponent comp,VPInputContstraint[] constraint,string[] message,bool rename){
+		public void Show(VPDynComponent comp,VPInputConstraint[] constraint,string[] message,bool rename){
 			if(constraint==null) throw new ArgumentNullException();
 			oldtext=null;
 			
