@@ -45,7 +45,7 @@ namespace PocketCoder.VP.VPGraphics
             Color.FromArgb(132, 177, 222),
             Color.Black,
             Color.Black);
-        public static readonly VPColorSet LighPCreen = new VPColorSet(
+        public static readonly VPColorSet LightGreen = new VPColorSet(
             Color.FromArgb(198, 245, 137),
             Color.FromArgb(220, 249, 187),
             Color.FromArgb(172, 230, 102),
@@ -92,7 +92,7 @@ namespace PocketCoder.VP.VPGraphics
             VPRenderer temp = new VPRenderer(LightBlue, NormalBorder);    //Block
             renderer[(int)VPType.Block] = temp;
             renderer[(int)VPType.Wrapper] = temp;
-            renderer[(int)VPType.Function] = new VPRenderer(LighPCreen, NormalBorder);
+            renderer[(int)VPType.Function] = new VPRenderer(LightGreen, NormalBorder);
             renderer[(int)VPType.Replaceable] = new VPRenderer(Orange, NormalBorder);
             temp = new VPRenderer(DarkBlue, NormalBorder);
             renderer[(int)VPType.Variable] = temp;
