@@ -45,7 +45,7 @@ namespace PocketCoder.VP {
         private VPFactory Factory { get { return VPFactory.Instance; } }
 
         private ArrayList arrayList;
-        private ArrayList speciaformlList;
+        private ArrayList specialFormList;
         private ArrayList specialOpList;
         private ArrayList boolList;
         private ArrayList numberList;
@@ -63,7 +63,7 @@ namespace PocketCoder.VP {
 
 		private VPFactoryManagement() {
             arrayList = new ArrayList();
-            speciaformlList = NewArrayList();
+            specialFormList = NewArrayList();
             specialOpList = NewArrayList();
             boolList = NewArrayList();
             numberList = NewArrayList();
@@ -143,7 +143,7 @@ namespace PocketCoder.VP {
                 case VPEvalType.StringExp:  return stringList;
                 case VPEvalType.ArrayExp: return arrayList;
 				
-				case VPEvalType.Void_SF_Exp: return speciaformlList;
+				case VPEvalType.Void_SF_Exp: return specialFormList;
 				case VPEvalType.AbstractExp: return abstractList;
 
                 case VPEvalType.Expression: return expressionList;
