@@ -750,7 +750,7 @@ namespace PocketCoder.VP
 												, rename);
         }
 
-        private void ShowIndentifierInput(bool rename)
+        private void ShowIdentifierInput(bool rename)
         {
 
             this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
@@ -790,7 +790,7 @@ namespace PocketCoder.VP
             {
                 // For variables the rename flag is passed through. The value editors below always
                 // receive true, and other evaluation types open no dialog.
-                this.ShowIndentifierInput(rename);
+                this.ShowIdentifierInput(rename);
             }
             else
             {
