@@ -503,7 +503,7 @@ namespace PocketCoder.VP
             bool newBlockExpected = NewBlockExpected(comp.ComponentRow);
             // The block state and the following row are captured before the factory rewires the
             // rows.
-            bool handelled = false;
+            bool handled = false;
             VPComponentRow nextRow = comp.ComponentRow.Next;
 
 
@@ -519,7 +519,7 @@ namespace PocketCoder.VP
                     this.AddNewRow(comp.ParentNode, comp.ComponentRow, nextRow, comp.Niveau, true);
                 }
 
-                handelled = true;
+                handled = true;
             }
 
             if (logic is VPSpecialForm)
@@ -557,11 +557,11 @@ namespace PocketCoder.VP
                     }
                 }
 
-                handelled = true;
+                handled = true;
 
             }
 
-            if (!handelled)
+            if (!handled)
             {
                 if (logic != null)
                 {
