@@ -317,9 +317,9 @@ namespace PocketCoder.VP
         /// create anonymous variable which is only used due language constraints
         /// e.q. parameter at logic construction
         /// </summary>
-        public VPVariable CreateAnonymousVariable(String name, VPDynComponent fistBinding)
+        public VPVariable CreateAnonymousVariable(String name, VPDynComponent firstBinding)
         {
-            VPVariable var = new VPVariable(name, fistBinding, fistBinding.EvalType);
+            VPVariable var = new VPVariable(name, firstBinding, firstBinding.EvalType);
             // Anonymous variables are final and block scoped, so they stay bound to their first
             // component within the block.
             var.State = VPVariable.VarState.FINAL | VPVariable.VarState.ANONYMOUS | VPVariable.VarState.BLOCKSCOPED;
