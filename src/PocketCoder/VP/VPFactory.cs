@@ -252,12 +252,12 @@ namespace PocketCoder.VP
             }
         }
 
-        private void CreateFunctionLogic(String name, String rep, String code, bool infix, VPLogic[] argLogic, VPEvalType returnType, VPContraintCheck contraint)
+        private void CreateFunctionLogic(String name, String rep, String code, bool infix, VPLogic[] argLogic, VPEvalType returnType, VPContraintCheck constraint)
         {
             if (!Manager.HandlesLogic(name))
             {
                 VPTypePair tp = new VPTypePair(VPType.Function, returnType);
-                VPFunction logic = new VPFunction(name, rep, tp, contraint, code, infix, argLogic);
+                VPFunction logic = new VPFunction(name, rep, tp, constraint, code, infix, argLogic);
                 Manager.AddLogic(Manager.GetList(returnType), name, logic);
             }
             else
@@ -276,12 +276,12 @@ namespace PocketCoder.VP
         /// This overload always uses Void_SF_Exp and the special-op list, while the other overload
         /// files the form under the list for its eval type.
         /// </summary>
-        private void CreateFormLogic(String name, String rep, String[] code,  VPLogic[] logic, VPContraintCheck contraint)
+        private void CreateFormLogic(String name, String rep, String[] code,  VPLogic[] logic, VPContraintCheck constraint)
         {
             if (!Manager.HandlesLogic(name))
             {
                 VPTypePair tp = new VPTypePair(VPType.SpecialForm, VPEvalType.Void_SF_Exp);
-                Manager.AddLogic(Manager.GetSpecialOpList(), name, new VPSpecialForm(name, rep, tp, contraint, code, logic));
+                Manager.AddLogic(Manager.GetSpecialOpList(), name, new VPSpecialForm(name, rep, tp, constraint, code, logic));
             }
             else
             {
