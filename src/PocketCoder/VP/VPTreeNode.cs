@@ -24,7 +24,7 @@ namespace PocketCoder.VP
         /// </summary>
         private void ConstructNode(VPTreeView tree)
         {
-            o = tree;
+            treeView = tree;
             nodes = new VPTreeNodes(tree, this);
             linePen = new Pen(Color.Black);
             linePen.DashStyle = DashStyle.Dash;
@@ -45,7 +45,7 @@ namespace PocketCoder.VP
 
         public VPTreeView Tree
         {
-            get { return o; }
+            get { return treeView; }
         }
 
         #region Parent
@@ -73,7 +73,7 @@ namespace PocketCoder.VP
 
         public void EnsureVisible()
         {
-            o.EnsureVisible(Location);
+            treeView.EnsureVisible(Location);
         }
 
         #endregion Geometry Information
@@ -165,7 +165,7 @@ namespace PocketCoder.VP
         /// it easier to tap on a touch screen.
         /// </summary>
         private Rectangle GetButtonRegion(bool HelpUser) {
-            int hight = o.ButtonHeight;
+            int hight = treeView.ButtonHeight;
             Rectangle rc = new Rectangle(CenterPoint.X - hight / 2, CenterPoint.Y - hight / 2, hight + 1, hight + 1);
             if (HelpUser)
                 rc.Inflate(hight / 2, hight / 2);
@@ -223,7 +223,7 @@ namespace PocketCoder.VP
         /// </summary>
         public void Invalidate()
         {
-            if (o.Parent.Visible == false || parentNode != null && !parentNode.Expanded) return;
+            if (treeView.Parent.Visible == false || parentNode != null && !parentNode.Expanded) return;
 
             Point lastExpandPoint;
             int count = parentNodes.Count;
@@ -232,14 +232,14 @@ namespace PocketCoder.VP
             else
                 lastExpandPoint = parentNodes.GetFirstExpandPoint();
 
-            int bottom = Location.Y + o.NodeHeight;
+            int bottom = Location.Y + treeView.NodeHeight;
 
             if (!lastExpandPoint.IsEmpty)
             {
-                o.Invalidate(new Rectangle(lastExpandPoint.X, lastExpandPoint.Y, 1, bottom - lastExpandPoint.Y));
+                treeView.Invalidate(new Rectangle(lastExpandPoint.X, lastExpandPoint.Y, 1, bottom - lastExpandPoint.Y));
             }
 
-            o.Invalidate(new Rectangle(0, Location.Y, o.Width, o.Height - Location.Y));
+            treeView.Invalidate(new Rectangle(0, Location.Y, treeView.Width, treeView.Height - Location.Y));
         }
 
         #region Drawing
@@ -250,7 +250,7 @@ namespace PocketCoder.VP
         {
             if (!ItemHasChildren()) return;
 
-            int hight = o.ButtonHeight;
+            int hight = treeView.ButtonHeight;
             int xMid = CenterPoint.X - hight / 2;
             int yMid = CenterPoint.Y - hight / 2;
             g.FillRectangle(whiteBrush, xMid, yMid, hight, hight);
@@ -302,7 +302,7 @@ namespace PocketCoder.VP
             {   
                 OnShowWindow(true); 
 
-                int yMid = curHeight + o.NodeHeight / 2;
+                int yMid = curHeight + treeView.NodeHeight / 2;
                 ExpandPoint = new Point(lastExpandPoint.X, yMid);
                 CenterPoint = new Point(Tree.Indent + lastExpandPoint.X, yMid);
 
@@ -317,14 +317,14 @@ namespace PocketCoder.VP
                 // the node starts at x 40.
                 location = new Point(Tree.Indent * (level + 2), curHeight);
 
-                r = new Rectangle(Location.X, Location.Y, o.Width, o.NodeHeight);
+                r = new Rectangle(Location.X, Location.Y, treeView.Width, treeView.NodeHeight);
                 if (clipRectangle.IntersectsWith(r))
                 {
                     XDrawLine(g, linePen, ExpandPoint, CenterPoint);
                     beenDrawn = true;
                 }
 
-                curHeight += o.NodeHeight;
+                curHeight += treeView.NodeHeight;
                 lastExpandPoint = CenterPoint;
             }
             else
@@ -356,7 +356,7 @@ namespace PocketCoder.VP
 
         //IMPLEMENTATION
         private Pen linePen;
-        protected VPTreeView o;
+        protected VPTreeView treeView;
 
         //privates
         protected VPTreeNode parentNode;
