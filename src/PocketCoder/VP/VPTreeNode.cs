@@ -165,10 +165,10 @@ namespace PocketCoder.VP
         /// it easier to tap on a touch screen.
         /// </summary>
         private Rectangle GetButtonRegion(bool HelpUser) {
-            int hight = treeView.ButtonHeight;
-            Rectangle rc = new Rectangle(CenterPoint.X - hight / 2, CenterPoint.Y - hight / 2, hight + 1, hight + 1);
+            int height = treeView.ButtonHeight;
+            Rectangle rc = new Rectangle(CenterPoint.X - height / 2, CenterPoint.Y - height / 2, height + 1, height + 1);
             if (HelpUser)
-                rc.Inflate(hight / 2, hight / 2);
+                rc.Inflate(height / 2, height / 2);
             return rc;
         }
 
@@ -250,16 +250,16 @@ namespace PocketCoder.VP
         {
             if (!ItemHasChildren()) return;
 
-            int hight = treeView.ButtonHeight;
-            int xMid = CenterPoint.X - hight / 2;
-            int yMid = CenterPoint.Y - hight / 2;
-            g.FillRectangle(whiteBrush, xMid, yMid, hight, hight);
-            g.DrawRectangle(blackPen, xMid, yMid, hight, hight);
+            int height = treeView.ButtonHeight;
+            int xMid = CenterPoint.X - height / 2;
+            int yMid = CenterPoint.Y - height / 2;
+            g.FillRectangle(whiteBrush, xMid, yMid, height, height);
+            g.DrawRectangle(blackPen, xMid, yMid, height, height);
 
-            g.DrawLine(blackPen, xMid + 2, yMid + hight / 2, xMid + hight - 2, yMid + hight / 2);
+            g.DrawLine(blackPen, xMid + 2, yMid + height / 2, xMid + height - 2, yMid + height / 2);
             if (!Expanded)
             {
-                g.DrawLine(blackPen, xMid + hight / 2, yMid + 2, xMid + hight / 2, yMid + hight - 2);
+                g.DrawLine(blackPen, xMid + height / 2, yMid + 2, xMid + height / 2, yMid + height - 2);
             }
 
         }
