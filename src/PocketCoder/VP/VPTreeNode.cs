@@ -253,7 +253,7 @@ namespace PocketCoder.VP
             int height = treeView.ButtonHeight;
             int xMid = CenterPoint.X - height / 2;
             int yMid = CenterPoint.Y - height / 2;
-            g.FillRectangle(whiteBrush, xMid, yMid, height, height);
+            g.FillRectangle(lightGrayBrush, xMid, yMid, height, height);
             g.DrawRectangle(blackPen, xMid, yMid, height, height);
 
             g.DrawLine(blackPen, xMid + 2, yMid + height / 2, xMid + height - 2, yMid + height / 2);
@@ -373,6 +373,6 @@ namespace PocketCoder.VP
         
         private Pen blackPen = new Pen(Color.Black);
 
-        private SolidBrush whiteBrush = new SolidBrush(Color.LightGray);
+        private SolidBrush lightGrayBrush = new SolidBrush(Color.LightGray);
     }
 }
