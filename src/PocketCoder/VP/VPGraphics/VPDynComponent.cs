@@ -9,7 +9,7 @@ namespace PocketCoder.VP.VPGraphics
     /// </summary>
     public class VPDynComponent : VPComponent {
         private VPVariable assignedVar;
-        private RefactorHandler removeHandler;
+        private RefactorHandler refactorHandler;
         public VPDynComponent(VPComponent super, string logicKey, int rntTypeID, int paramIndex, string text)
             : base(super, logicKey, rntTypeID, paramIndex, text) { }
         public VPDynComponent(VPComponent super, VPLogic logic, int parameterIndex) : base(super, logic, parameterIndex) { }
@@ -203,7 +203,7 @@ namespace PocketCoder.VP.VPGraphics
             }
         }
         public VPVariable AssignedVar { get { return assignedVar; } }
-        public RefactorHandler RefactorDelegate { get { return removeHandler; } set { removeHandler = value; } }
+        public RefactorHandler RefactorDelegate { get { return refactorHandler; } set { refactorHandler = value; } }
         #endregion
     }
 }
