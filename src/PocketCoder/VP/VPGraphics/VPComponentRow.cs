@@ -229,10 +229,10 @@ namespace PocketCoder.VP.VPGraphics
             // disposed.
             while (this == root && next != null && (next.Niveau > this.Niveau || next.Super == root))
             {
-                VPComponentRow superRow = next.Next;
+                VPComponentRow followingRow = next.Next;
 
                 next.Dispose(root);
-                next = superRow;
+                next = followingRow;
             }
 
             // The tree node is removed before the control itself is disposed.
