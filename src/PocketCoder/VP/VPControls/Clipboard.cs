@@ -273,11 +273,11 @@ namespace PocketCoder.VP.VPControls
                 // The new rows are linked between the head's predecessor and the head's own row,
                 // so the pasted block lands before comp.
                 VPComponentRow pred = comp.ComponentRow.Pred;
-                VPComponentRow jar = comp.ComponentRow;
+                VPComponentRow targetRow = comp.ComponentRow;
                 // The shift moves every copied row to the target level, for example copied at
                 // niveau 1 and pasted on a head at niveau 3 gives a shift of 2.
                 int niveau_shift_difference = comp.Niveau - frame.GetStartNiveau();
-                List<VPComponentRow> rowList = frame.Create(pred, jar, niveau_shift_difference, comp.Scope);
+                List<VPComponentRow> rowList = frame.Create(pred, targetRow, niveau_shift_difference, comp.Scope);
 
                 /// predecessor may have changed while creating 
                 pred = comp.ComponentRow;
