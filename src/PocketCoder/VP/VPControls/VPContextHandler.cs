@@ -26,7 +26,7 @@ namespace PocketCoder.VP.VPControls
 		VPEnvironment Env;
 		VPFactory Factory;
 		VPFactoryManagement Manager;
-		VPInputListener ap;
+		VPInputListener inputListeners;
 		
 		bool enabled = true;
 		
@@ -63,18 +63,18 @@ namespace PocketCoder.VP.VPControls
 		public event VPInputListener OnInput {
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add {
-				ap += value;
+				inputListeners += value;
 			}
 			
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove { 
-				ap -= value; 
+				inputListeners -= value; 
 			}
 		}
 		
 		public VPInputListener AddListener() {
 			VPInputListener listener = new VPInputListener(InputHandler);
-			ap += listener;
+			inputListeners += listener;
 			return listener;
 		}
 
