@@ -146,8 +146,7 @@ namespace PocketCoder.VP.VPControls {
 		private void KeyPressed(object sender,KeyPressEventArgs e){
 			if(!Visible) return;
 			
-			char key2=(char)e.KeyChar;
-			if(key2.Equals('\r')) CheckInput();
+			if(e.KeyChar.Equals('\r')) CheckInput();
 			if(e.KeyChar.Equals('\x1B')) Hide();
 		}
 
