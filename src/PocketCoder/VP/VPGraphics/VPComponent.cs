@@ -123,7 +123,6 @@ namespace PocketCoder.VP.VPGraphics
         /// ParameterIndex rather than from this block, and AbstractExp falls back to Expression.
         /// </summary>
         public VPLogic GetNativeLogic(bool superlookup) {
-            VPFactoryManagement fact = VPFactoryManagement.Instance;            
             VPEvalType parenttype = EvalType;
             if (superlookup && Super != this) {
                 if (Super.Logic is VPFunction) parenttype = ((VPFunction)Super.Logic)[ParameterIndex].EvalType;
