@@ -226,8 +226,7 @@ namespace PocketCoder.VP.VPGraphics
                 VPComponent leftchild = GetLeftChild();
                 while (leftchild.Logic is VPFunction && ((VPFunction)leftchild.Logic).Infix && leftchild.HasChildren())
                     leftchild = leftchild.GetLeftChild();
-                Point l = leftchild.Location;
-                subloc = new Point(l.X - offset.X, leftchild.Location.Y - offset.Y);
+                subloc = new Point(leftchild.Location.X - offset.X, leftchild.Location.Y - offset.Y);
             }
             else subloc = new Point(Location.X - offset.X, Location.Y - offset.Y);
             // A leaf box is its own size plus the offset on both sides, minus 1 so the rectangle
@@ -236,8 +235,7 @@ namespace PocketCoder.VP.VPGraphics
             else {
                 VPComponent lastChild = GetLastChild();
                 while (lastChild.HasChildren()) lastChild = lastChild.GetLastChild();
-                Point l = lastChild.Location;
-                size = new Size(l.X + lastChild.Width - subloc.X + offset.X - 1, lastChild.Location.Y + lastChild.Height - subloc.Y + offset.Y - 1);
+                size = new Size(lastChild.Location.X + lastChild.Width - subloc.X + offset.X - 1, lastChild.Location.Y + lastChild.Height - subloc.Y + offset.Y - 1);
             }
             return new Rectangle(subloc.X, subloc.Y, size.Width, size.Height);
         }
