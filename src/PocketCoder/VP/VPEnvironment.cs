@@ -525,9 +525,7 @@ namespace PocketCoder.VP
             if (logic is VPSpecialForm)
             {
                 // list of new headrows
-                List<VPComponentRow> rows = new List<VPComponentRow>();
-
-                rows = this.Factory.ReplaceByForm(comp, (VPSpecialForm)logic);
+                List<VPComponentRow> rows = this.Factory.ReplaceByForm(comp, (VPSpecialForm)logic);
                 comp.ComponentRow.IntegrateBuffer();
                 // add rows if necessary
                 if (rows.Count != 0)
