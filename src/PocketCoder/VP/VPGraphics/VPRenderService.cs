@@ -215,7 +215,7 @@ namespace PocketCoder.VP.VPGraphics
         /// removes the highlighter in this case to avoid invalid access
         /// </summary>
         /// <param name="row"></param>
-        public void CheckRowForHightlight(VPComponentRow row)
+        public void CheckRowForHighlight(VPComponentRow row)
         {
             if (highlight == null) return;
 

@@ -32,7 +32,7 @@ namespace PocketCoder.VP.VPGraphics
             if (!show)
             {
                 location.Y = parentNode.Location.Y;
-                VPRenderService.Instance.CheckRowForHightlight(ComponentRow);
+                VPRenderService.Instance.CheckRowForHighlight(ComponentRow);
             }
         }
 
