@@ -172,7 +172,7 @@ namespace PocketCoder.VP
                                                                         Manager.GetPlaceholderLogic(VPPlaceholders.BLOCK)}, VPEvalType.Void_SF_Exp, null);
         }
 
-        private void CreateBuildInFunctions(IVPTranslator translator)
+        private void CreateBuiltInFunctions(IVPTranslator translator)
         {
         }
 
@@ -231,7 +231,7 @@ namespace PocketCoder.VP
             CreateSpecialForms();
 
             // create library functions
-            CreateBuildInFunctions(translator);
+            CreateBuiltInFunctions(translator);
             LoadLibrary(path);
 
             Manager.Sort();
