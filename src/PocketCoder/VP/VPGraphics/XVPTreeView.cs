@@ -28,14 +28,14 @@ namespace PocketCoder.VP.VPGraphics
             if (list.Count == 0) return;
             
             VPComponentRow pred, prePred;
-            VPComponentRow aRow = list[0].Pred;
+            VPComponentRow prevRow = list[0].Pred;
 
             // prePred is the nearest earlier row with a smaller Niveau, which is the parent
             // context of the first inserted row.
-            if (aRow != null)
+            if (prevRow != null)
             {
-                prePred = aRow.Pred;
-                while (prePred != null && prePred.Niveau >= aRow.Niveau) prePred = prePred.Pred;
+                prePred = prevRow.Pred;
+                while (prePred != null && prePred.Niveau >= prevRow.Niveau) prePred = prePred.Pred;
             }
             else prePred = null;
             
@@ -44,20 +44,20 @@ namespace PocketCoder.VP.VPGraphics
 
             foreach (VPComponentRow row in list)
             {
-                // Once aRow is null it is replaced by row at the end of the loop, so only the
+                // Once prevRow is null it is replaced by row at the end of the loop, so only the
                 // first row can take this branch.
-                if (aRow == null) InsertInTree(row, null, null, expand);
-                else if (row.Niveau > aRow.Niveau) // insert son
+                if (prevRow == null) InsertInTree(row, null, null, expand);
+                else if (row.Niveau > prevRow.Niveau) // insert son
                 {
-                    roadWay.Push(aRow);
-                    InsertInTree(row, aRow.HostNode, null, expand);
+                    roadWay.Push(prevRow);
+                    InsertInTree(row, prevRow.HostNode, null, expand);
                 }
-                else if (row.Niveau == aRow.Niveau) // insert brother
+                else if (row.Niveau == prevRow.Niveau) // insert brother
                 {
-                    XVPTreeNode parent = aRow.ParentNode;        
-                    InsertNewRowAfter(parent, row, aRow, expand);
+                    XVPTreeNode parent = prevRow.ParentNode;        
+                    InsertNewRowAfter(parent, row, prevRow, expand);
                 }
-                else // insert brother, where brother row.Niveau < aRow.Niveau
+                else // insert brother, where brother row.Niveau < prevRow.Niveau
                 {
                     // The ancestors deeper than the row are popped, so the remembered ancestor at
                     // the row's own level supplies the parent for a row that steps back out.
@@ -65,12 +65,12 @@ namespace PocketCoder.VP.VPGraphics
                     pred = roadWay.Peek();
                     XVPTreeNode parent = pred != null ? pred.ParentNode : null;
 
-                    if (row.Niveau < aRow.Niveau) roadWay.Pop();
+                    if (row.Niveau < prevRow.Niveau) roadWay.Pop();
                     
                     InsertNewRowBefore(parent, row, nextRow, expand);
                 }
 
-                aRow = row;
+                prevRow = row;
             }                   
         }
 
