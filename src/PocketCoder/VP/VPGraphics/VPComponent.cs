@@ -135,13 +135,13 @@ namespace PocketCoder.VP.VPGraphics
         /// NumberExp also accepts IntegerExp, and the two void kinds accept each other.
         /// </summary>
         public bool CompareType(VPEvalType type) {
-            bool isad = false;
+            bool accepted = false;
             switch (type) {
-                case VPEvalType.NumberExp: isad = EvalType.Equals(VPEvalType.IntegerExp); break;
+                case VPEvalType.NumberExp: accepted = EvalType.Equals(VPEvalType.IntegerExp); break;
                 case VPEvalType.VoidExp:
-                case VPEvalType.Void_SF_Exp: isad = EvalType.Equals(VPEvalType.VoidExp) || EvalType.Equals(VPEvalType.Void_SF_Exp); break;
+                case VPEvalType.Void_SF_Exp: accepted = EvalType.Equals(VPEvalType.VoidExp) || EvalType.Equals(VPEvalType.Void_SF_Exp); break;
             }
-            return isad || type.Equals(EvalType);
+            return accepted || type.Equals(EvalType);
         }
         public bool IsCompositeType() {
             System.Collections.IDictionaryEnumerator sEnum = VPFactoryManagement.Instance.PackageTable.GetEnumerator();
