@@ -100,15 +100,15 @@ namespace PocketCoder.VP.VPTreeViewIntern
         public void Insert(VPTreeNode node, VPTreeNode pred)
         {
             // A null or unknown pred appends the node at the end.
-            int pi = pred == null ? -1 : IndexOf(pred);
-            if (pi == -1 )
+            int predIndex = pred == null ? -1 : IndexOf(pred);
+            if (predIndex == -1 )
                 Add(node);
             else
             {
-                nodes.Insert(pi, node);
-                // After the insert, the former occupant of index pi is at pi+1. Its Y is taken as
+                nodes.Insert(predIndex, node);
+                // After the insert, the former occupant of index predIndex is at predIndex+1. Its Y is taken as
                 // the new node's starting position, so the new node goes before pred.
-                InitNewNode(node, nodes[pi+1].Location.Y);
+                InitNewNode(node, nodes[predIndex+1].Location.Y);
             }
         }
 
@@ -174,11 +174,11 @@ namespace PocketCoder.VP.VPTreeViewIntern
        /// <returns></returns>
         public int GetChildCountRecursive(bool expandedOnly) 
         {
-            int cc = 0;
+            int count = 0;
             foreach(VPTreeNode node in nodes) {
-                cc += node.GetItemCountRecursive(expandedOnly);
+                count += node.GetItemCountRecursive(expandedOnly);
             }
-            return cc;
+            return count;
         }
 
         /// <summary>
