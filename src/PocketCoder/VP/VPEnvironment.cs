@@ -503,7 +503,7 @@ namespace PocketCoder.VP
             bool newBlockExpected = NewBlockExpected(comp.ComponentRow);
             // The block state and the following row are captured before the factory rewires the
             // rows.
-            bool handelled = false;
+            bool handled = false;
             VPComponentRow nextRow = comp.ComponentRow.Next;
 
 
@@ -519,15 +519,13 @@ namespace PocketCoder.VP
                     this.AddNewRow(comp.ParentNode, comp.ComponentRow, nextRow, comp.Niveau, true);
                 }
 
-                handelled = true;
+                handled = true;
             }
 
             if (logic is VPSpecialForm)
             {
                 // list of new headrows
-                List<VPComponentRow> rows = new List<VPComponentRow>();
-
-                rows = this.Factory.ReplaceByForm(comp, (VPSpecialForm)logic);
+                List<VPComponentRow> rows = this.Factory.ReplaceByForm(comp, (VPSpecialForm)logic);
                 comp.ComponentRow.IntegrateBuffer();
                 // add rows if necessary
                 if (rows.Count != 0)
@@ -557,11 +555,11 @@ namespace PocketCoder.VP
                     }
                 }
 
-                handelled = true;
+                handled = true;
 
             }
 
-            if (!handelled)
+            if (!handled)
             {
                 if (logic != null)
                 {
@@ -699,8 +697,8 @@ namespace PocketCoder.VP
 
             // Current must be a VPDynComponent, otherwise the cast throws. Error messages pair
             // with the constraints by index.
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-												new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+												new VPInputConstraint(delegate(string input)
 												{
 													try
 													{
@@ -718,8 +716,8 @@ namespace PocketCoder.VP
 
         private void ShowIntegerInput(bool rename)
         {
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-												new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+												new VPInputConstraint(delegate(string input)
 												{
 													try
 													{
@@ -739,8 +737,8 @@ namespace PocketCoder.VP
         private void ShowStringInput(bool rename)
         {
 
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-												new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+												new VPInputConstraint(delegate(string input)
 												{
 													// Any text is accepted, so the single message is
 													// never shown.
@@ -750,27 +748,27 @@ namespace PocketCoder.VP
 												, rename);
         }
 
-        private void ShowIndentifierInput(bool rename)
+        private void ShowIdentifierInput(bool rename)
         {
 
-            this.InputControl.Show((VPDynComponent)Current, new VPInputContstraint[]{ 
-			new VPInputContstraint(delegate(string input)
+            this.InputControl.Show((VPDynComponent)Current, new VPInputConstraint[]{ 
+			new VPInputConstraint(delegate(string input)
 			{
 				return Regex.Match(input,VPEnvironment.IDPATTERN).Success;
 					
 			}),
-			new VPInputContstraint(delegate(string input)
+			new VPInputConstraint(delegate(string input)
 			{
 					// A name already bound to a variable is allowed here only when the parent
 					// logic is a primitive constructor.
 					VPVariable varOut = VPFactoryManagement.Instance.GetVariable(input,Current.Scope);
 					return ((varOut==null)|| Current.Super.Logic.IsPrimConstructor());						
 			}),
-			new VPInputContstraint(delegate(string input){
+			new VPInputConstraint(delegate(string input){
 				VPVariable varOut = VPFactoryManagement.Instance.GetVariable(input,Current.Scope);
 				return (varOut == null);
 			}),
-			new VPInputContstraint(delegate(string input)
+			new VPInputConstraint(delegate(string input)
 			{
 					VPVariable varOut = VPFactoryManagement.Instance.GetVariable(input,Current.Scope);
 					// A final variable is rejected only when Current is an adoptable
@@ -790,7 +788,7 @@ namespace PocketCoder.VP
             {
                 // For variables the rename flag is passed through. The value editors below always
                 // receive true, and other evaluation types open no dialog.
-                this.ShowIndentifierInput(rename);
+                this.ShowIdentifierInput(rename);
             }
             else
             {

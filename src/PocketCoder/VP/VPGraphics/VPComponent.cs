@@ -123,7 +123,6 @@ namespace PocketCoder.VP.VPGraphics
         /// ParameterIndex rather than from this block, and AbstractExp falls back to Expression.
         /// </summary>
         public VPLogic GetNativeLogic(bool superlookup) {
-            VPFactoryManagement fact = VPFactoryManagement.Instance;            
             VPEvalType parenttype = EvalType;
             if (superlookup && Super != this) {
                 if (Super.Logic is VPFunction) parenttype = ((VPFunction)Super.Logic)[ParameterIndex].EvalType;
@@ -136,13 +135,13 @@ namespace PocketCoder.VP.VPGraphics
         /// NumberExp also accepts IntegerExp, and the two void kinds accept each other.
         /// </summary>
         public bool CompareType(VPEvalType type) {
-            bool isad = false;
+            bool accepted = false;
             switch (type) {
-                case VPEvalType.NumberExp: isad = EvalType.Equals(VPEvalType.IntegerExp); break;
+                case VPEvalType.NumberExp: accepted = EvalType.Equals(VPEvalType.IntegerExp); break;
                 case VPEvalType.VoidExp:
-                case VPEvalType.Void_SF_Exp: isad = EvalType.Equals(VPEvalType.VoidExp) || EvalType.Equals(VPEvalType.Void_SF_Exp); break;
+                case VPEvalType.Void_SF_Exp: accepted = EvalType.Equals(VPEvalType.VoidExp) || EvalType.Equals(VPEvalType.Void_SF_Exp); break;
             }
-            return isad || type.Equals(EvalType);
+            return accepted || type.Equals(EvalType);
         }
         public bool IsCompositeType() {
             System.Collections.IDictionaryEnumerator sEnum = VPFactoryManagement.Instance.PackageTable.GetEnumerator();
@@ -227,8 +226,7 @@ namespace PocketCoder.VP.VPGraphics
                 VPComponent leftchild = GetLeftChild();
                 while (leftchild.Logic is VPFunction && ((VPFunction)leftchild.Logic).Infix && leftchild.HasChildren())
                     leftchild = leftchild.GetLeftChild();
-                Point l = leftchild.Location;
-                subloc = new Point(l.X - offset.X, leftchild.Location.Y - offset.Y);
+                subloc = new Point(leftchild.Location.X - offset.X, leftchild.Location.Y - offset.Y);
             }
             else subloc = new Point(Location.X - offset.X, Location.Y - offset.Y);
             // A leaf box is its own size plus the offset on both sides, minus 1 so the rectangle
@@ -237,8 +235,7 @@ namespace PocketCoder.VP.VPGraphics
             else {
                 VPComponent lastChild = GetLastChild();
                 while (lastChild.HasChildren()) lastChild = lastChild.GetLastChild();
-                Point l = lastChild.Location;
-                size = new Size(l.X + lastChild.Width - subloc.X + offset.X - 1, lastChild.Location.Y + lastChild.Height - subloc.Y + offset.Y - 1);
+                size = new Size(lastChild.Location.X + lastChild.Width - subloc.X + offset.X - 1, lastChild.Location.Y + lastChild.Height - subloc.Y + offset.Y - 1);
             }
             return new Rectangle(subloc.X, subloc.Y, size.Width, size.Height);
         }
