@@ -49,7 +49,7 @@ namespace PocketCoder.VP.VPLogics
         /// Backing delegate for OnRefactoring and the Add/RemoveRefactorHandler pair. It is null
         /// when no handler is attached, which RemoveRefactorHandler uses to decide on deletion.
         /// </summary>
-        private RefactorHandler/*event*/ q;  // RefactorHandler-Queue
+        private RefactorHandler/*event*/ refactorHandlers;  // RefactorHandler-Queue
 
         /// <summary>
         /// Bit flags combined with |, so a variable may be, for example, both REFACTORABLE and
@@ -162,9 +162,9 @@ namespace PocketCoder.VP.VPLogics
             // Synchronized so that concurrent subscribe and unsubscribe calls don't lose a handler
             // during the += / -= read-modify-write.
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { q += value; }
+            add { refactorHandlers += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { q -= value; }
+            remove { refactorHandlers -= value; }
         }
         // End Eventhandling
 
@@ -378,13 +378,13 @@ namespace PocketCoder.VP.VPLogics
                 return;
 
             // update range below...
-            if ( q != null )
+            if ( refactorHandlers != null )
             {
                 // The REMOVE event fires only when the removed node is first or its predecessor
                 // has a different EvalType. The range runs from the removed Y to the next
                 // binding's Y, or to -1 when none follows, meaning to the end.
                 if (node.Previous == null || !node.Previous.Value.EvalType.Equals( runtimeComp.EvalType ) )
-                    q(this, runtimeComp, new VPRefactorRange(runtimeComp.Location.Y, node.Next == null ? -1 : node.Next.Value.Location.Y),
+                    refactorHandlers(this, runtimeComp, new VPRefactorRange(runtimeComp.Location.Y, node.Next == null ? -1 : node.Next.Value.Location.Y),
                         VPRefactorMode.REMOVE);
             }
         }
@@ -414,8 +414,8 @@ namespace PocketCoder.VP.VPLogics
             }
             
             // propagate refactoring event...
-            if (q != null )
-                q(this, sender, new VPRefactorRange(0, -1),VPRefactorMode.UPDATE);
+            if (refactorHandlers != null )
+                refactorHandlers(this, sender, new VPRefactorRange(0, -1),VPRefactorMode.UPDATE);
         }
 
         private void InvokeTypeChange(VPComponent sender)
@@ -456,8 +456,8 @@ namespace PocketCoder.VP.VPLogics
                 }
             }
 
-            if (q != null)
-                q(this, sender, new VPRefactorRange(0, -1), VPRefactorMode.TYPE);
+            if (refactorHandlers != null)
+                refactorHandlers(this, sender, new VPRefactorRange(0, -1), VPRefactorMode.TYPE);
         }
 
         /// <summary>
@@ -484,17 +484,17 @@ namespace PocketCoder.VP.VPLogics
 
         public void AddRefactorHandler(RefactorHandler handler)
         {
-            q += handler;
+            refactorHandlers += handler;
             refactors++;
         }
 
         public void RemoveRefactorHandler(RefactorHandler handler)
         {
-            q -= handler;
+            refactorHandlers -= handler;
             refactors--;
             // An anonymous variable with no handlers and no bindings is dropped from the table as
             // soon as its last handler goes.
-            if (q == null && Anonymous && bindings.Count == 0)
+            if (refactorHandlers == null && Anonymous && bindings.Count == 0)
                 this.Delete();
         }
 
