@@ -10,7 +10,7 @@ namespace PocketCoder.VP.VPLogics {
 		string text;
 		string name;
 		string code;
-		string isBooleanOp="";
+		string isPackageOp="";
 
 		public static readonly int NUMBER_OF_TYPES = 7;
 
@@ -140,16 +140,16 @@ namespace PocketCoder.VP.VPLogics {
 		public bool IsPackageOp(){
 			// The result of the package scan is cached as "true" or "false"; empty means not yet
 			// scanned, so later package changes are not seen.
-			if(isBooleanOp!="")return bool.Parse(isBooleanOp);
+			if(isPackageOp!="")return bool.Parse(isPackageOp);
             System.Collections.IDictionaryEnumerator pEnum = VPFactoryManagement.Instance.PackageTable.GetEnumerator();
             while (pEnum.MoveNext())
             {
 				if(((VPTypePackage)pEnum.Value).Contains(Name)){
-					isBooleanOp="true";
+					isPackageOp="true";
 					return true;
 				}
 			}
-			isBooleanOp="false";
+			isPackageOp="false";
 			return false;
 		}
 
