@@ -56,15 +56,15 @@ namespace PocketCoder.VP.VPLogics {
 		/// otherwise the types must be equal.
 		/// </summary>
 		public bool CompareType(VPEvalType type) {
-			bool flag2;
+			bool autoType;
 
 			switch(type) {
-				case VPEvalType.NumberExp: flag2 = EvalType.Equals(VPEvalType.IntegerExp); break;
-				case VPEvalType.VoidExp: case VPEvalType.Void_SF_Exp: flag2=EvalType.Equals(VPEvalType.VoidExp)||EvalType.Equals(VPEvalType.Void_SF_Exp); break;
-				default: flag2=false; break;
+				case VPEvalType.NumberExp: autoType = EvalType.Equals(VPEvalType.IntegerExp); break;
+				case VPEvalType.VoidExp: case VPEvalType.Void_SF_Exp: autoType=EvalType.Equals(VPEvalType.VoidExp)||EvalType.Equals(VPEvalType.Void_SF_Exp); break;
+				default: autoType=false; break;
 			}
 
-			return flag2 || type.Equals(EvalType);
+			return autoType || type.Equals(EvalType);
 		}
 
 		public bool IsBlock(){
