@@ -117,11 +117,11 @@ namespace PocketCoder.Tests
             VPEvalType[] types = { VPEvalType.NumberExp, VPEvalType.IntegerExp, VPEvalType.BooleanExp, VPEvalType.StringExp, VPEvalType.VoidExp };
             for (int m = 0; m < menus.Length; m++) Assert.Contains(menus[m], Env.Manager.GetList(types[m]).Cast<VPLogic>().Select(l => l.Name));
             Env.Current = Menu(Row(VPScope.MAIN, 0), "ifelse").Children[0];
-            Env.Current.ChangeText(Env.Translator.TranlationInfos.GetInfo(true));
+            Env.Current.ChangeText(Env.Translator.TranslationInfos.GetInfo(true));
             Type(Menu(Row(VPScope.MAIN, 1), "region").Children[0], true, "part");
             Type(Menu(Row(VPScope.MAIN, 2), "log").Children[0], true, "x");
             Env.Current = Menu(Menu(Row(VPScope.MAIN, 6), "while").Children[0], "not").Children[0];
-            Env.Current.ChangeText(Env.Translator.TranlationInfos.GetInfo(false));
+            Env.Current.ChangeText(Env.Translator.TranslationInfos.GetInfo(false));
 
             Assert.Equal("0 if|1 region|2 log|2 <<Block>>|1 <<Block>>|0 else|1 while|2 <<Block>>|1 <<Block>>|0 <<Block>>", Rows(VPScope.MAIN));
             Assert.True(Env.CheckTranslation(), Box("tracerPanel", "tracerBox"));

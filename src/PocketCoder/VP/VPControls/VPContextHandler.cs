@@ -297,8 +297,8 @@ namespace PocketCoder.VP.VPControls
 							cmenu.MenuItems.Add(new VPMenuItem("",  Resources.getStr("Rename"), new EventHandler(SetWrapper)));
 						}
 						if (Current.EvalType.Equals(VPEvalType.BooleanExp)) {
-							cmenu.MenuItems.Add(new VPMenuItem("",  Env.Translator.TranlationInfos.GetInfo(true), new EventHandler(SetWrapper)));
-							cmenu.MenuItems.Add(new VPMenuItem("",  Env.Translator.TranlationInfos.GetInfo(false), new EventHandler(SetWrapper)));
+							cmenu.MenuItems.Add(new VPMenuItem("",  Env.Translator.TranslationInfos.GetInfo(true), new EventHandler(SetWrapper)));
+							cmenu.MenuItems.Add(new VPMenuItem("",  Env.Translator.TranslationInfos.GetInfo(false), new EventHandler(SetWrapper)));
 						}		
 						else if (!DynCurrent.IsAssigned()) {
 							cmenu.MenuItems.Add(new VPMenuItem("", Resources.getStr("Set"), new EventHandler(SetWrapper)));

@@ -175,7 +175,7 @@ namespace PocketCoder.VP.VPLogics {
 		}
 
 		public bool IsCommentFunction(){
-			return Code.IndexOf(VPEnvironment.Instance.Translator.TranlationInfos.GetInfo(VPTranslation.VPTranslator.SpecialCharacters.COMMENT_LINE))>=0;
+			return Code.IndexOf(VPEnvironment.Instance.Translator.TranslationInfos.GetInfo(VPTranslation.VPTranslator.SpecialCharacters.COMMENT_LINE))>=0;
 		}
 
 		/// <summary>

@@ -667,7 +667,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <param name="sc">The special character to append</param>
         public void AppendSPCHAR(SpecialCharacters sc)
         {
-            Append(TranlationInfos.GetInfo(sc));
+            Append(TranslationInfos.GetInfo(sc));
         }
 
         /// <summary>
@@ -678,7 +678,7 @@ namespace PocketCoder.VP.VPTranslation
         {
             if (TranslationScope.Equals(VPScope.GLOBAL))
                 return;
-            if (!String.Equals(TranlationInfos.GetInfo(SpecialCharacters.PASS), ""))
+            if (!String.Equals(TranslationInfos.GetInfo(SpecialCharacters.PASS), ""))
                 AppendSPCHAR(SpecialCharacters.PASS);
         }
 
@@ -712,7 +712,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// Access to VP alias infos and modifiers
         /// </summary>
-        public VPTranslationInfos TranlationInfos
+        public VPTranslationInfos TranslationInfos
         {
             get { return infos; }
         }
@@ -808,7 +808,7 @@ namespace PocketCoder.VP.VPTranslation
                 // CLOSE_COMMANDS, the CC text from the infos.
                 Append("import ", str, "");
                 if (CheckOption(TOption.CLOSE_COMMANDS))
-                    Append(TranlationInfos.CC);
+                    Append(TranslationInfos.CC);
                 AppendESC(ESCSequencers.NEWLINE);
             }
         }
@@ -972,7 +972,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <returns>Returns the converted type</returns>
         public string ConvertType(VPEvalType type)
         {
-            return TranlationInfos.GetInfo(type);
+            return TranslationInfos.GetInfo(type);
         }
 
         /// <summary>
