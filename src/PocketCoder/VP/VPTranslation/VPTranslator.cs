@@ -837,7 +837,7 @@ namespace PocketCoder.VP.VPTranslation
                 output.Close();
             output = null;
             // The error queue is kept, so errors can still be queried after Close.
-            tracer.TranlationStack.Clear();
+            tracer.TranslationStack.Clear();
         }
 
         /// <summary>
@@ -1317,7 +1317,7 @@ namespace PocketCoder.VP.VPTranslation
                 TraceError();
             // Pops only after error tracing, since TraceError reads the stopping translator from
             // the stack top.
-            TranlationStack.Pop();
+            TranslationStack.Pop();
         }
 
         /// <summary>
@@ -1331,7 +1331,7 @@ namespace PocketCoder.VP.VPTranslation
                 throw new VPTranslationException(Resources.getStr("Attempt to invoke null trace delegate"));
             // Pushed before the delegate runs, so AnnounceError calls inside it see this
             // translator on top.
-            TranlationStack.Push(translator);
+            TranslationStack.Push(translator);
             // Start is the current builder length. Positions only hold while the same builder is
             // in use, and TranslatePage replaces it per page when output is buffered.
             translator.Mark = new VPTranlationMark(Translator.TranslationLength());
@@ -1361,7 +1361,7 @@ namespace PocketCoder.VP.VPTranslation
             // Requires a running nested translator, because Peek throws on an empty stack. This
             // only works beneath a function or special form. The marked component's error is
             // recorded when that translator stops.
-            errorRoot = TranlationStack.Peek().Comp;
+            errorRoot = TranslationStack.Peek().Comp;
         }
 
         /// <summary>
@@ -1372,7 +1372,7 @@ namespace PocketCoder.VP.VPTranslation
             // Translators that push and stop while the mark is set have a different Comp and pass
             // over it. The error is recorded once, by the marked translator, with its full code
             // text.
-            if (TranlationStack.Peek().Comp != errorRoot)
+            if (TranslationStack.Peek().Comp != errorRoot)
                 return;
             // At most max_tracebacks (20) errors are stored. Further ones only set the overflow
             // flag, and errorRoot stays set.
@@ -1381,7 +1381,7 @@ namespace PocketCoder.VP.VPTranslation
                 overflow = true;
                 return;
             }
-            VPNestedTranslator top = TranlationStack.Peek();
+            VPNestedTranslator top = TranslationStack.Peek();
             // The code text comes from the mark just completed in Stop, so this must run after the
             // mark length is set.
             VPTranslationError error = new VPTranslationError(top.Comp, top.GetTranslation(), Translator.Line);
@@ -1434,7 +1434,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// Stack of running trace components
         /// </summary>
-        public Stack<VPNestedTranslator> TranlationStack
+        public Stack<VPNestedTranslator> TranslationStack
         {
             get { return translationStack; }
         }
