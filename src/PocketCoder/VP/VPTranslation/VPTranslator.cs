@@ -1075,7 +1075,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// A translation mark, used for supexpression translation
         /// </summary>
-        public struct VPTranlationMark
+        public struct VPTranslationMark
         {
             /// <summary>
             /// Start index on translation string
@@ -1091,7 +1091,7 @@ namespace PocketCoder.VP.VPTranslation
             /// </summary>
             /// <param name="start">Translation start-index</param>
             /// <param name="length">Translation length</param>
-            public VPTranlationMark(int start, int length)
+            public VPTranslationMark(int start, int length)
             {
                 Start = start;
                 Length = length;
@@ -1101,7 +1101,7 @@ namespace PocketCoder.VP.VPTranslation
             /// Initialize a translations mark
             /// </summary>
             /// <param name="start">Translation start-index</param>
-            public VPTranlationMark(int start)
+            public VPTranslationMark(int start)
             {
                 Start = start;
                 Length = 0;
@@ -1147,7 +1147,7 @@ namespace PocketCoder.VP.VPTranslation
         {
             VPTranslator translator;
             VPTranslationTracer tracer;
-            VPTranlationMark mark;
+            VPTranslationMark mark;
             VPComponent comp;
 
             /// <summary>
@@ -1171,7 +1171,7 @@ namespace PocketCoder.VP.VPTranslation
             public VPNestedTranslator()
             {
                 // The mark starts empty, so Translated stays false until a trace sets its length.
-                Mark = new VPTranlationMark();
+                Mark = new VPTranslationMark();
             }
 
             /// <summary>
@@ -1255,7 +1255,7 @@ namespace PocketCoder.VP.VPTranslation
             /// <summary>
             /// Produced mark
             /// </summary>
-            public VPTranlationMark Mark
+            public VPTranslationMark Mark
             {
                 get { return mark; }
                 set { mark = value; }
@@ -1312,7 +1312,7 @@ namespace PocketCoder.VP.VPTranslation
             int start = translator.Mark.Start;
             // The mark length is the text added since Trace began. For example, start 120 with a
             // current length of 135 gives a mark of 120, 15.
-            translator.Mark = new VPTranlationMark(start, Translator.TranslationLength() - start);
+            translator.Mark = new VPTranslationMark(start, Translator.TranslationLength() - start);
             if (errorRoot != null)
                 TraceError();
             // Pops only after error tracing, since TraceError reads the stopping translator from
@@ -1334,7 +1334,7 @@ namespace PocketCoder.VP.VPTranslation
             TranslationStack.Push(translator);
             // Start is the current builder length. Positions only hold while the same builder is
             // in use, and TranslatePage replaces it per page when output is buffered.
-            translator.Mark = new VPTranlationMark(Translator.TranslationLength());
+            translator.Mark = new VPTranslationMark(Translator.TranslationLength());
             traceMethode();
             Stop(translator);
         }
