@@ -9,7 +9,7 @@ namespace PocketCoder.VP.VPLogics
     /// </summary>
     public class VPCompTypePackage : VPTypePackage
     {
-        protected VPLogic placholder;
+        protected VPLogic placeholder;
         protected VPLogic selector;
         protected VPLogic expander;
         protected VPLogic converter;
@@ -18,7 +18,7 @@ namespace PocketCoder.VP.VPLogics
 
         protected VPCreateControl control;
 
-        public VPCompTypePackage(string name, VPLogic placholder, VPLogic constructor, VPLogic selector, VPLogic expander, VPLogic converter, VPPackageTranslation translate, VPCreateControl control)
+        public VPCompTypePackage(string name, VPLogic placeholder, VPLogic constructor, VPLogic selector, VPLogic expander, VPLogic converter, VPPackageTranslation translate, VPCreateControl control)
             : base(name, constructor)
         {
             // Selector and converter are required because Contains and Get call their Name without
@@ -33,7 +33,7 @@ namespace PocketCoder.VP.VPLogics
                 throw new System.ArgumentException("Composite type package needs a conveter");
             }
 
-            this.placholder = placholder;
+            this.placeholder = placeholder;
             this.translate = translate;
             this.selector = selector;
             this.expander = expander;
@@ -115,7 +115,7 @@ namespace PocketCoder.VP.VPLogics
         {
             get
             {
-                return this.placholder;
+                return this.placeholder;
             }
         }
 
