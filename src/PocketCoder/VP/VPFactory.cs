@@ -62,7 +62,7 @@ namespace PocketCoder.VP
             // nested chain of commas.
             VPLogic array_comma = new VPFunction(",", ",",
                                     new VPTypePair(VPType.Function, VPEvalType.Void_SF_Exp),
-                                    new VPContraintCheck((VPComponent comp) => { return true; }),
+                                    new VPConstraintCheck((VPComponent comp) => { return true; }),
                                                 ",", true,
                                     new VPLogic[] { this.Manager.GetPlaceholderLogic(VPPlaceholders.ABSTRACT),
                                                     this.Manager.GetPlaceholderLogic(VPPlaceholders.ABSTRACT) });
@@ -78,7 +78,7 @@ namespace PocketCoder.VP
             // The constraint lambda accepts every component, so toArray can be placed anywhere an
             // array expression fits.
             VPLogic array_function = new VPFunction("toArray", "toArray",
-                                        new VPTypePair(VPType.Function, VPEvalType.ArrayExp), new VPContraintCheck((VPComponent comp) => { return true; }),
+                                        new VPTypePair(VPType.Function, VPEvalType.ArrayExp), new VPConstraintCheck((VPComponent comp) => { return true; }),
                                         "list", false, new VPLogic[] { this.Manager.GetPlaceholderLogic(VPPlaceholders.EXPRESSION) });
 
             // Assigning ArrayPackage inside the call keeps the static reference and the registered
@@ -97,7 +97,7 @@ namespace PocketCoder.VP
             // nested inside another expression.
             VPLogic prim_assignment = new VPFunction("Primitive", "=",
                                                 new VPTypePair(VPType.Function, VPEvalType.AbstractExp),
-                                                        new VPContraintCheck((VPComponent comp) => { return comp.IsHead(); }),
+                                                        new VPConstraintCheck((VPComponent comp) => { return comp.IsHead(); }),
                                                         "=", true,
                                                         new VPLogic[] {this.Manager.GetPlaceholderLogic(VPPlaceholders.VARIABLE), 
                                                                        this.Manager.GetPlaceholderLogic(VPPlaceholders.ABSTRACT)});
@@ -252,7 +252,7 @@ namespace PocketCoder.VP
             }
         }
 
-        private void CreateFunctionLogic(String name, String rep, String code, bool infix, VPLogic[] argLogic, VPEvalType returnType, VPContraintCheck contraint)
+        private void CreateFunctionLogic(String name, String rep, String code, bool infix, VPLogic[] argLogic, VPEvalType returnType, VPConstraintCheck contraint)
         {
             if (!Manager.HandlesLogic(name))
             {
@@ -276,7 +276,7 @@ namespace PocketCoder.VP
         /// This overload always uses Void_SF_Exp and the special-op list, while the other overload
         /// files the form under the list for its eval type.
         /// </summary>
-        private void CreateFormLogic(String name, String rep, String[] code,  VPLogic[] logic, VPContraintCheck contraint)
+        private void CreateFormLogic(String name, String rep, String[] code,  VPLogic[] logic, VPConstraintCheck contraint)
         {
             if (!Manager.HandlesLogic(name))
             {
@@ -289,7 +289,7 @@ namespace PocketCoder.VP
             }
         }
 
-        private void CreateFormLogic(String name, String rep, String[] code, VPLogic[] logic, VPEvalType evalType, VPContraintCheck constraint)
+        private void CreateFormLogic(String name, String rep, String[] code, VPLogic[] logic, VPEvalType evalType, VPConstraintCheck constraint)
         {
             if (!Manager.HandlesLogic(name))
             {

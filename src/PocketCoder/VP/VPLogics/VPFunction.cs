@@ -8,7 +8,7 @@ namespace PocketCoder.VP.VPLogics {
 		bool infix;
 		List<VPLogic> logicList = new List<VPLogic>();
 
-		public VPFunction(string name,string text,VPTypePair typePair,VPContraintCheck constraint,string code,bool infix,VPLogic[] logicArray) : base(name,text,typePair,constraint){
+		public VPFunction(string name,string text,VPTypePair typePair,VPConstraintCheck constraint,string code,bool infix,VPLogic[] logicArray) : base(name,text,typePair,constraint){
 			this.infix=infix;
 			Code=code;
 			// A null array yields a function with no arguments.

@@ -6,7 +6,7 @@ namespace PocketCoder.VP.VPLogics {
 	public class VPLogic : System.IComparable{
 
 		VPTypePair type;
-		VPContraintCheck constraint;
+		VPConstraintCheck constraint;
 		string text;
 		string name;
 		string code;
@@ -14,7 +14,7 @@ namespace PocketCoder.VP.VPLogics {
 
 		public static readonly int NUMBER_OF_TYPES = 7;
 
-		public VPLogic(string name,string text,VPTypePair typePair,VPContraintCheck constraint){
+		public VPLogic(string name,string text,VPTypePair typePair,VPConstraintCheck constraint){
 
 			this.type=typePair;
 			this.text=text;
@@ -25,12 +25,12 @@ namespace PocketCoder.VP.VPLogics {
 				switch(EvalType) {
 					// With no check given, a void block accepts only void logic, and never a
 					// variable.
-					case VPEvalType.VoidExp: this.constraint=new VPContraintCheck( comp => comp.Logic.IsVoid() && !comp.Type.Equals(VPType.Variable) ); break;
+					case VPEvalType.VoidExp: this.constraint=new VPConstraintCheck( comp => comp.Logic.IsVoid() && !comp.Type.Equals(VPType.Variable) ); break;
 					// A side-effect void block places no limit on what replaces it.
-					case VPEvalType.Void_SF_Exp: this.constraint = new VPContraintCheck(comp => true); break;
+					case VPEvalType.Void_SF_Exp: this.constraint = new VPConstraintCheck(comp => true); break;
 					// Typed blocks match strictly by CompareType unless inference is on, when a
 					// generic Expression is also accepted.
-					default: this.constraint=new VPContraintCheck( comp => !VPEvaluator.EvalByInference() ? CompareType(comp.EvalType) : EvalType.Equals(comp.EvalType) || comp.EvalType.Equals(VPEvalType.Expression) ); break;
+					default: this.constraint=new VPConstraintCheck( comp => !VPEvaluator.EvalByInference() ? CompareType(comp.EvalType) : EvalType.Equals(comp.EvalType) || comp.EvalType.Equals(VPEvalType.Expression) ); break;
 				}
 
 			}

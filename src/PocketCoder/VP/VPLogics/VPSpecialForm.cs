@@ -14,7 +14,7 @@ namespace PocketCoder.VP.VPLogics
         private List<VPLogic> logicList = new List<VPLogic>();
         private List<string> codeList = new List<string>();
 
-        public VPSpecialForm(String name, String text, VPTypePair typePair, VPContraintCheck constraint, String[] codeArray, 
+        public VPSpecialForm(String name, String text, VPTypePair typePair, VPConstraintCheck constraint, String[] codeArray, 
                                 params VPLogic[] logicArray)
             : base(name, text, typePair, constraint)
         {

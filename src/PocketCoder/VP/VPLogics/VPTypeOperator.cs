@@ -6,7 +6,7 @@ namespace PocketCoder.VP.VPLogics
 	/// <summary>
 	/// Evaluated against the component in place, for example to filter menu entries.
 	/// </summary>
-	public delegate bool VPContraintCheck(VPComponent runtimeComponent);
+	public delegate bool VPConstraintCheck(VPComponent runtimeComponent);
 	
 	public enum VPTypeOperator{
 		CONSTRUCTOR,
