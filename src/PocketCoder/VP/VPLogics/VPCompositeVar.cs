@@ -85,7 +85,7 @@ namespace PocketCoder.VP.VPLogics
                 return false;
 
             // collect the component above...
-            IEnumerator<VPComponent> e = bindings.GetEnumerator() as IEnumerator<VPComponent>;
+            IEnumerator<VPComponent> e = bindings.GetEnumerator();
             VPComponent preb = null, b;
             while (e.MoveNext())
             {

@@ -308,7 +308,7 @@ namespace PocketCoder.VP.VPLogics
                 return false;
 
             // collect the component above...
-            IEnumerator<VPComponent> e = bindings.GetEnumerator() as IEnumerator<VPComponent>;
+            IEnumerator<VPComponent> e = bindings.GetEnumerator();
             VPComponent preb = null, b;
             while (e.MoveNext())
             {
@@ -352,7 +352,7 @@ namespace PocketCoder.VP.VPLogics
             // if we are looking for the primary instance of the variable where we 
             // are not supposed to look for, return false
             if (comp.ComponentRow.Head.Logic.IsPrimConstructor() && 
-                    ( (object)comp.ComponentRow.Head == (object)bindings.First.Value)) 
+                    ( comp.ComponentRow.Head == bindings.First.Value)) 
                 return false;
 
             // global variable are the only ones having a transition from
