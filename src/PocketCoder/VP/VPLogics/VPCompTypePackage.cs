@@ -76,10 +76,9 @@ namespace PocketCoder.VP.VPLogics
 
         public virtual void Convert(VPComponent comp, VPVariable var)
         {
-            VPEnvironment environment = VPEnvironment.Instance;
             // Replaces comp with the converter logic. When var is given, the first child must be a
             // VPDynComponent; it is bound to that variable.
-            environment.Replace(comp, this.Converter);
+            VPEnvironment.Instance.Replace(comp, this.Converter);
             
             if (var != null)
             {

@@ -115,7 +115,6 @@ namespace PocketCoder.VP.VPXML
         private VPCompositeVar CreateCompVariable(VPDynComponent comp, int niveau, VPScope scope)
         {
             string name = UnScopify(comp.Text);
-            string key = VPVariable.CreateKey(name, scope);
             VPCompositeVar compvar = null;
 
             VPClipboard clip = VPEnvironment.Instance.Clipboard;
@@ -133,11 +132,6 @@ namespace PocketCoder.VP.VPXML
 
         private bool CreateVariable(VPVariable var, VPDynComponent comp, int niveau, VPScope scope)
         {
-            VPFactoryManagement VPFManagement = VPFactoryManagement.Instance;
-
-            string _name = UnScopify(comp.Text);
-            string key = VPVariable.CreateKey(_name, scope); ;
-
             if (comp.Super.IsCompositeType())
             {
                 var = CreateCompVariable(comp, niveau, scope);
@@ -148,7 +142,7 @@ namespace PocketCoder.VP.VPXML
             }
             if (var != null)
             {
-                VPFManagement.AddVariable(var);
+                VPFactoryManagement.Instance.AddVariable(var);
                 comp.Assign(var);
                 return true;
             }
