@@ -176,7 +176,7 @@ namespace PocketCoder.VP.VPTranslation
             private void ProduceTypeDefinition(VPComponent RtComp)
             {
                 if (Translator == null)
-                    throw new InvalidOperationException(Resources.getStr(Resources.getStr("Translator is null")));
+                    throw new InvalidOperationException(Resources.getStr("Translator is null"));
                 if (!Translator.CheckOption(VPTranslator.TOption.PRODUCE_TYPE_DEF))
                     return;
                 // Type text is written only for a primitive constructor whose left child is an
