@@ -89,10 +89,10 @@ namespace PocketCoder.VP.VPXML
         /// </summary>
         private void ReportWarning(string str)
         {
-            VPClipboard el = VPEnvironment.Instance.Clipboard;
-            if (el.Pasting)
+            VPClipboard clipboard = VPEnvironment.Instance.Clipboard;
+            if (clipboard.Pasting)
             {
-                el.ReportWarning(str);
+                clipboard.ReportWarning(str);
             }
         }
 
