@@ -6,15 +6,15 @@ namespace PocketCoder.VP.VPLogics {
 	public class VPLogic : System.IComparable{
 
 		VPTypePair type;
-		VPContraintCheck constraint;
+		VPConstraintCheck constraint;
 		string text;
 		string name;
 		string code;
-		string isBooleanOp="";
+		string isPackageOp="";
 
 		public static readonly int NUMBER_OF_TYPES = 7;
 
-		public VPLogic(string name,string text,VPTypePair typePair,VPContraintCheck constraint){
+		public VPLogic(string name,string text,VPTypePair typePair,VPConstraintCheck constraint){
 
 			this.type=typePair;
 			this.text=text;
@@ -25,12 +25,12 @@ namespace PocketCoder.VP.VPLogics {
 				switch(EvalType) {
 					// With no check given, a void block accepts only void logic, and never a
 					// variable.
-					case VPEvalType.VoidExp: this.constraint=new VPContraintCheck( comp => comp.Logic.IsVoid() && !comp.Type.Equals(VPType.Variable) ); break;
+					case VPEvalType.VoidExp: this.constraint=new VPConstraintCheck( comp => comp.Logic.IsVoid() && !comp.Type.Equals(VPType.Variable) ); break;
 					// A side-effect void block places no limit on what replaces it.
-					case VPEvalType.Void_SF_Exp: this.constraint = new VPContraintCheck(comp => true); break;
+					case VPEvalType.Void_SF_Exp: this.constraint = new VPConstraintCheck(comp => true); break;
 					// Typed blocks match strictly by CompareType unless inference is on, when a
 					// generic Expression is also accepted.
-					default: this.constraint=new VPContraintCheck( comp => !VPEvaluator.EvalByInference() ? CompareType(comp.EvalType) : EvalType.Equals(comp.EvalType) || comp.EvalType.Equals(VPEvalType.Expression) ); break;
+					default: this.constraint=new VPConstraintCheck( comp => !VPEvaluator.EvalByInference() ? CompareType(comp.EvalType) : EvalType.Equals(comp.EvalType) || comp.EvalType.Equals(VPEvalType.Expression) ); break;
 				}
 
 			}
@@ -56,15 +56,15 @@ namespace PocketCoder.VP.VPLogics {
 		/// otherwise the types must be equal.
 		/// </summary>
 		public bool CompareType(VPEvalType type) {
-			bool flag2;
+			bool autoType;
 
 			switch(type) {
-				case VPEvalType.NumberExp: flag2 = EvalType.Equals(VPEvalType.IntegerExp); break;
-				case VPEvalType.VoidExp: case VPEvalType.Void_SF_Exp: flag2=EvalType.Equals(VPEvalType.VoidExp)||EvalType.Equals(VPEvalType.Void_SF_Exp); break;
-				default: flag2=false; break;
+				case VPEvalType.NumberExp: autoType = EvalType.Equals(VPEvalType.IntegerExp); break;
+				case VPEvalType.VoidExp: case VPEvalType.Void_SF_Exp: autoType=EvalType.Equals(VPEvalType.VoidExp)||EvalType.Equals(VPEvalType.Void_SF_Exp); break;
+				default: autoType=false; break;
 			}
 
-			return flag2 || type.Equals(EvalType);
+			return autoType || type.Equals(EvalType);
 		}
 
 		public bool IsBlock(){
@@ -140,16 +140,16 @@ namespace PocketCoder.VP.VPLogics {
 		public bool IsPackageOp(){
 			// The result of the package scan is cached as "true" or "false"; empty means not yet
 			// scanned, so later package changes are not seen.
-			if(isBooleanOp!="")return bool.Parse(isBooleanOp);
+			if(isPackageOp!="")return bool.Parse(isPackageOp);
             System.Collections.IDictionaryEnumerator pEnum = VPFactoryManagement.Instance.PackageTable.GetEnumerator();
             while (pEnum.MoveNext())
             {
 				if(((VPTypePackage)pEnum.Value).Contains(Name)){
-					isBooleanOp="true";
+					isPackageOp="true";
 					return true;
 				}
 			}
-			isBooleanOp="false";
+			isPackageOp="false";
 			return false;
 		}
 
@@ -175,7 +175,7 @@ namespace PocketCoder.VP.VPLogics {
 		}
 
 		public bool IsCommentFunction(){
-			return Code.IndexOf(VPEnvironment.Instance.Translator.TranlationInfos.GetInfo(VPTranslation.VPTranslator.SpecialCharacters.COMMENT_LINE))>=0;
+			return Code.IndexOf(VPEnvironment.Instance.Translator.TranslationInfos.GetInfo(VPTranslation.VPTranslator.SpecialCharacters.COMMENT_LINE))>=0;
 		}
 
 		/// <summary>

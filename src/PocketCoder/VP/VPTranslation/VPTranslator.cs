@@ -176,7 +176,7 @@ namespace PocketCoder.VP.VPTranslation
             private void ProduceTypeDefinition(VPComponent RtComp)
             {
                 if (Translator == null)
-                    throw new InvalidOperationException(Resources.getStr(Resources.getStr("Translator is null")));
+                    throw new InvalidOperationException(Resources.getStr("Translator is null"));
                 if (!Translator.CheckOption(VPTranslator.TOption.PRODUCE_TYPE_DEF))
                     return;
                 // Type text is written only for a primitive constructor whose left child is an
@@ -667,7 +667,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <param name="sc">The special character to append</param>
         public void AppendSPCHAR(SpecialCharacters sc)
         {
-            Append(TranlationInfos.GetInfo(sc));
+            Append(TranslationInfos.GetInfo(sc));
         }
 
         /// <summary>
@@ -678,7 +678,7 @@ namespace PocketCoder.VP.VPTranslation
         {
             if (TranslationScope.Equals(VPScope.GLOBAL))
                 return;
-            if (!String.Equals(TranlationInfos.GetInfo(SpecialCharacters.PASS), ""))
+            if (!String.Equals(TranslationInfos.GetInfo(SpecialCharacters.PASS), ""))
                 AppendSPCHAR(SpecialCharacters.PASS);
         }
 
@@ -712,7 +712,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// Access to VP alias infos and modifiers
         /// </summary>
-        public VPTranslationInfos TranlationInfos
+        public VPTranslationInfos TranslationInfos
         {
             get { return infos; }
         }
@@ -808,7 +808,7 @@ namespace PocketCoder.VP.VPTranslation
                 // CLOSE_COMMANDS, the CC text from the infos.
                 Append("import ", str, "");
                 if (CheckOption(TOption.CLOSE_COMMANDS))
-                    Append(TranlationInfos.CC);
+                    Append(TranslationInfos.CC);
                 AppendESC(ESCSequencers.NEWLINE);
             }
         }
@@ -837,7 +837,7 @@ namespace PocketCoder.VP.VPTranslation
                 output.Close();
             output = null;
             // The error queue is kept, so errors can still be queried after Close.
-            tracer.TranlationStack.Clear();
+            tracer.TranslationStack.Clear();
         }
 
         /// <summary>
@@ -972,7 +972,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <returns>Returns the converted type</returns>
         public string ConvertType(VPEvalType type)
         {
-            return TranlationInfos.GetInfo(type);
+            return TranslationInfos.GetInfo(type);
         }
 
         /// <summary>
@@ -1075,7 +1075,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// A translation mark, used for supexpression translation
         /// </summary>
-        public struct VPTranlationMark
+        public struct VPTranslationMark
         {
             /// <summary>
             /// Start index on translation string
@@ -1091,7 +1091,7 @@ namespace PocketCoder.VP.VPTranslation
             /// </summary>
             /// <param name="start">Translation start-index</param>
             /// <param name="length">Translation length</param>
-            public VPTranlationMark(int start, int length)
+            public VPTranslationMark(int start, int length)
             {
                 Start = start;
                 Length = length;
@@ -1101,7 +1101,7 @@ namespace PocketCoder.VP.VPTranslation
             /// Initialize a translations mark
             /// </summary>
             /// <param name="start">Translation start-index</param>
-            public VPTranlationMark(int start)
+            public VPTranslationMark(int start)
             {
                 Start = start;
                 Length = 0;
@@ -1147,7 +1147,7 @@ namespace PocketCoder.VP.VPTranslation
         {
             VPTranslator translator;
             VPTranslationTracer tracer;
-            VPTranlationMark mark;
+            VPTranslationMark mark;
             VPComponent comp;
 
             /// <summary>
@@ -1171,7 +1171,7 @@ namespace PocketCoder.VP.VPTranslation
             public VPNestedTranslator()
             {
                 // The mark starts empty, so Translated stays false until a trace sets its length.
-                Mark = new VPTranlationMark();
+                Mark = new VPTranslationMark();
             }
 
             /// <summary>
@@ -1255,7 +1255,7 @@ namespace PocketCoder.VP.VPTranslation
             /// <summary>
             /// Produced mark
             /// </summary>
-            public VPTranlationMark Mark
+            public VPTranslationMark Mark
             {
                 get { return mark; }
                 set { mark = value; }
@@ -1312,12 +1312,12 @@ namespace PocketCoder.VP.VPTranslation
             int start = translator.Mark.Start;
             // The mark length is the text added since Trace began. For example, start 120 with a
             // current length of 135 gives a mark of 120, 15.
-            translator.Mark = new VPTranlationMark(start, Translator.TranslationLength() - start);
+            translator.Mark = new VPTranslationMark(start, Translator.TranslationLength() - start);
             if (errorRoot != null)
                 TraceError();
             // Pops only after error tracing, since TraceError reads the stopping translator from
             // the stack top.
-            TranlationStack.Pop();
+            TranslationStack.Pop();
         }
 
         /// <summary>
@@ -1331,10 +1331,10 @@ namespace PocketCoder.VP.VPTranslation
                 throw new VPTranslationException(Resources.getStr("Attempt to invoke null trace delegate"));
             // Pushed before the delegate runs, so AnnounceError calls inside it see this
             // translator on top.
-            TranlationStack.Push(translator);
+            TranslationStack.Push(translator);
             // Start is the current builder length. Positions only hold while the same builder is
             // in use, and TranslatePage replaces it per page when output is buffered.
-            translator.Mark = new VPTranlationMark(Translator.TranslationLength());
+            translator.Mark = new VPTranslationMark(Translator.TranslationLength());
             traceMethode();
             Stop(translator);
         }
@@ -1361,7 +1361,7 @@ namespace PocketCoder.VP.VPTranslation
             // Requires a running nested translator, because Peek throws on an empty stack. This
             // only works beneath a function or special form. The marked component's error is
             // recorded when that translator stops.
-            errorRoot = TranlationStack.Peek().Comp;
+            errorRoot = TranslationStack.Peek().Comp;
         }
 
         /// <summary>
@@ -1372,7 +1372,7 @@ namespace PocketCoder.VP.VPTranslation
             // Translators that push and stop while the mark is set have a different Comp and pass
             // over it. The error is recorded once, by the marked translator, with its full code
             // text.
-            if (TranlationStack.Peek().Comp != errorRoot)
+            if (TranslationStack.Peek().Comp != errorRoot)
                 return;
             // At most max_tracebacks (20) errors are stored. Further ones only set the overflow
             // flag, and errorRoot stays set.
@@ -1381,7 +1381,7 @@ namespace PocketCoder.VP.VPTranslation
                 overflow = true;
                 return;
             }
-            VPNestedTranslator top = TranlationStack.Peek();
+            VPNestedTranslator top = TranslationStack.Peek();
             // The code text comes from the mark just completed in Stop, so this must run after the
             // mark length is set.
             VPTranslationError error = new VPTranslationError(top.Comp, top.GetTranslation(), Translator.Line);
@@ -1434,7 +1434,7 @@ namespace PocketCoder.VP.VPTranslation
         /// <summary>
         /// Stack of running trace components
         /// </summary>
-        public Stack<VPNestedTranslator> TranlationStack
+        public Stack<VPNestedTranslator> TranslationStack
         {
             get { return translationStack; }
         }
