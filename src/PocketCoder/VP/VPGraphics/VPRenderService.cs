@@ -288,7 +288,6 @@ namespace PocketCoder.VP.VPGraphics
 
                 VPComponent comp = (VPComponent)sender;
 
-                Size oldSize = comp.Size;
                 VPEnvironment env = VPEnvironment.Instance;
 
                 SizeF textSize;
