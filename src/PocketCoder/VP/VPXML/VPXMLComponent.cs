@@ -99,8 +99,8 @@ namespace PocketCoder.VP.VPXML
         private void Reset(VPComponent comp, VPScope scope)
         {
 
-            string uc = UnScopify(comp.Text);
-            string errmsg = "Variable \"" + uc + "\" does not exist or attempt to override existing variable within scope: " + scope;
+            string name = UnScopify(comp.Text);
+            string errmsg = "Variable \"" + name + "\" does not exist or attempt to override existing variable within scope: " + scope;
 
             ReportWarning(errmsg);
             if (comp.HasChildren())
