@@ -161,20 +161,20 @@ namespace PocketCoder.VP.VPControls {
 		}
 
 		private void CheckInput(){
-			bool flag=true;
+			bool valid=true;
 			int index=0;
 
 			// The first failing constraint decides which message is shown, so message must line up
 			// with constraint index by index.
 			for(int i=0; i<constraint.Length;i++) {
 				if(!constraint[i](TextField.Text)) {
-					flag=false;
+					valid=false;
 					index=i;
 					break;
 				}
 			}
 			
-			if(flag) {
+			if(valid) {
 				// A new name is set directly; a rename calls ChangeText only when the text really
 				// changed.
 				if(oldtext==null || !rename) Component.InitText(TextField.Text); else if(!oldtext.Equals(TextField.Text)) Component.ChangeText(oldtext,TextField.Text);
