@@ -448,12 +448,12 @@ namespace PocketCoder
         }
         
         # region receiving methods
-        public void recModuleList(ModuleList me)
+        public void recModuleList(ModuleList list)
         {
             LFW_Manager.Instance.logDebug("Received a new Modulelist.");
             // Remote modules are merged into the list first, then the GUI gets the combined remote
             // entries.
-            myList.MergeRemoteList(me);
+            myList.MergeRemoteList(list);
             PocketCoder.getGUI().recRemoteModuleList(myList.GetRemoteEnumerator());          
         }
         

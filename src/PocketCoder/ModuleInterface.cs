@@ -19,7 +19,7 @@ namespace PocketCoder
 		/// Lists the modules this handler currently holds.
 		/// </summary>
 		Entities.ModuleList internModules();
-		void recModuleList(Entities.ModuleList me);
+		void recModuleList(Entities.ModuleList list);
 		Entities.ModuleStatus status(string name);
 		/// <summary>
 		/// Creates an empty module of the given mode.
