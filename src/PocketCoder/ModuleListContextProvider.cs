@@ -35,7 +35,7 @@ namespace PocketCoder
             this.knownRemoteModules = new ModuleList();
         }
         
-        private void checkStatus(String name)
+        private void markActive(String name)
         {
             int result = moduleList.IndexOf(name);
             if(result < 0)
